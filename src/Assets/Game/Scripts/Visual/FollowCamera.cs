@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class FollowCamera : MonoBehaviour {
+    void Start () {
+    
+    }
+    
+    void LateUpdate () {
+        transform.position = Camera.main.transform.position;
+    }
+}

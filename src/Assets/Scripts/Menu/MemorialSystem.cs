@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MemorialSystem : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void OnEnable()
+    {
+        
+    }
+}

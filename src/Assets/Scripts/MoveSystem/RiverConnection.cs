@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RiverConnection : MonoBehaviour
+{
+    public Rail nextRiver;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SkyboxHandler : MonoBehaviour
+{
+    public static SkyboxHandler script;
+
+    void Awake()
+    {
+        script = this;
+    }
+}
