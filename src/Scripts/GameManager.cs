@@ -202,8 +202,8 @@ public class GameManager : MonoBehaviour {
 
         scene_ui.Set(SceneInstance.State.VISIBLE);
 		scene_audio.Set(SceneInstance.State.VISIBLE);
-		scene_environment.Set(ingame ? SceneInstance.State.VISIBLE : SceneInstance.State.TO_REMOVE);
-		scene_main.Set(ingame ? SceneInstance.State.VISIBLE : SceneInstance.State.TO_REMOVE);
+		scene_environment.Set(ingame ? SceneInstance.State.VISIBLE : SceneInstance.State.REMOVED);
+		scene_main.Set(ingame ? SceneInstance.State.VISIBLE : SceneInstance.State.REMOVED);
 
 		// Fade out
 		if (loadFadeOut) { StartCoroutine(FadeOut()); }
@@ -310,7 +310,7 @@ public class GameManager : MonoBehaviour {
 			if (scene_gameScenes[j].GetScene().Equals(willBeOnMemory)) {
 				scene_gameScenes[j].Set(SceneInstance.State.IN_MEMORY);
 			} else {
-				scene_gameScenes[j].Set(scene_gameScenes[j].GetFlag() ? SceneInstance.State.VISIBLE : SceneInstance.State.TO_REMOVE);
+				scene_gameScenes[j].Set(scene_gameScenes[j].GetFlag() ? SceneInstance.State.VISIBLE : SceneInstance.State.REMOVED);
 			}
 		}
 	}

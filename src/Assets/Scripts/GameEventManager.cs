@@ -11,7 +11,7 @@ public class GameEventManager
 
 	public delegate void SetDisplayIndication(UI_indication.Type type, string stringParam);
 	public static event SetDisplayIndication OnSetDisplayIndication;
-	public static void CallSetDisplayIndication(UI_indication.Type type, string stringParam)
+	public static void CallSetDisplayIndication(UI_indication.Type type, string stringParam = null)
 	{
 		if(OnSetDisplayIndication != null) OnSetDisplayIndication(type, stringParam);
 	}
@@ -116,7 +116,7 @@ public class GameEventManager
 
 	public delegate void LaunchCinematicsFade(bool fadeIn, UI_Cinematics.ActionTrigger actionTrigger, float timer = 0.2f, bool forceStart = false, float forceStartTimer = 0f);
 	public static event LaunchCinematicsFade OnLaunchCinematicsFade;
-	public static void CallLaunchCinematicsFade(bool fadeIn, UI_Cinematics.ActionTrigger actionTrigger, float timer = 0.2f, bool forceStart = false, float forceStartTimer = 0f)
+	public static void CallLaunchCinematicsFade(bool fadeIn, UI_Cinematics.ActionTrigger actionTrigger = null, float timer = 0.2f, bool forceStart = false, float forceStartTimer = 0f)
 	{
 		if(OnLaunchCinematicsFade != null) OnLaunchCinematicsFade(fadeIn, actionTrigger, timer, forceStart, forceStartTimer);
 	}

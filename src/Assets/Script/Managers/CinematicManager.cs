@@ -91,7 +91,7 @@ public class UI_Cinematics : MonoBehaviour {
     }
 
     void OnAudioEnd(string audioFileName) {
-        if(lastFileName.Equals(audioFileName)) {
+        if((lastFileName + "_theo").Equals(audioFileName)) {
             StopAllCoroutines();
             subtitleText.text = string.Empty;
             subtitleText.color = new Color(1, 1, 1, 0);

@@ -71,7 +71,7 @@ public class ControlSettings : MonoBehaviour {
         GameEventManager.CallUpdateUI();
     }
 
-    public static string GetName(string actionName, bool isAxis, string axisDescriptiveName) {
+    public static string GetName(string actionName, bool isAxis = false, string axisDescriptiveName = null) {
         Rewired.Player player = ReInput.players.GetPlayer(0);
         IEnumerable<ActionElementMap> aems = player.controllers.maps.ButtonMapsWithAction(ControllerType.Keyboard, actionName, true);
 

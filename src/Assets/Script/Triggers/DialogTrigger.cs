@@ -65,7 +65,7 @@ public class DialogTrigger : MonoBehaviour
 							PlayDialogTrack(clipName);
 
 							other.transform.GetComponent<PlayerRigidbodyMove>().SetWalkOnly(true);
-							other.transform.GetComponent<PlayerRigidbodyMove>().SetStopWalkAtClipEnd(clipName);
+							other.transform.GetComponent<PlayerRigidbodyMove>().SetStopWalkAtClipEnd(clipName + "_theo");
 							break;
 
 						case Type.CINEMATICS:

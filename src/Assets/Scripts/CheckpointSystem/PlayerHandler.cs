@@ -87,7 +87,7 @@ public class PlayerHandler : MonoBehaviour
                 lastCheckpointPos = lastCheckpoint.transform.position;
                 lastCheckpointLevelId = (int)ScenePty.GetName(lastCheckpoint.gameObject.scene.name);
                 lastCheckpointStateId = (int)IngameStateManager.script.GetStateName();
-                if (ScenePty.Get(lastCheckpoint.gameObject.scene.name).GetZone() != ScenePty.Zone.NULL)
+                if (ScenePty.Get(lastCheckpoint.gameObject.scene.name).GetZone() != ScenePty.Zone.NONE)
                     lastCheckpointZoneId = (int)ScenePty.Get(lastCheckpoint.gameObject.scene.name).GetZone();
 
                 GameEventManager.CallValidateCheckpoint(true);
