@@ -204,7 +204,7 @@ namespace UnityEngine {
         }
 
         static bool Serialized(FieldInfo f, bool all) {
-            if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
+            if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             return all || f.IsPublic || f.IsDefined(typeof(SerializeField), false);
         }
         static IEnumerable<FieldInfo> Fields(Type t, Type stop) {
@@ -231,9 +231,9 @@ namespace UnityEngine {
                 foreach (object x in list) copy.Add(CopyValue(x, map));
                 return copy;
             }
-            if (v.GetType().IsSerializable && v.GetType().Assembly != typeof(object).Assembly && !(v is Delegate)) {
+            if (v.GetType().IsDefined(typeof(SerializableAttribute), false) && v.GetType().Assembly != typeof(object).Assembly && !(v is Delegate)) {
                 object copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(v.GetType());
-                foreach (FieldInfo f in Fields(v.GetType(), null)) if (!f.IsNotSerialized && !f.IsLiteral) f.SetValue(copy, CopyValue(f.GetValue(v), map));
+                foreach (FieldInfo f in Fields(v.GetType(), null)) if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsLiteral) f.SetValue(copy, CopyValue(f.GetValue(v), map));
                 return copy;
             }
             return v;
@@ -248,7 +248,7 @@ namespace UnityEngine {
                 object value = null;
                 if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
-                else if (t.IsClass && t != typeof(string) && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+                else if (t.IsClass && t != typeof(string) && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
                     && t.GetConstructor(Type.EmptyTypes) != null) {
                     value = Activator.CreateInstance(t);
                     FillSerializable(value, depth + 1);

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test gets an empty world, a fresh persistent data folder and the game's statics as at start.
+public abstract class WorldTest : IDisposable {
+	readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+	protected WorldTest() {
+		Directory.CreateDirectory(dataPath);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
+		Engine.Reset();
+		GameManager.SUBTITLES = true;
+		GameManager.SCREENSHOT_MODE = false;
+		SaveSystem.Init();
+	}
+
+	public void Dispose() {
+		Engine.Reset();
+		Directory.Delete(dataPath, true);
+	}
+
+	protected string DataPath { get { return dataPath; } }
+
+	// The main menu of the shipped start, with the ui, audio and menu scenes loaded.
+	protected GameManager BootToMenu(GameManager.BuildType buildType = GameManager.BuildType.STANDALONE) {
+		GameScenes.Register();
+		GameManager gameManager = GameScenes.Boot(buildType);
+		Assert.True(Engine.RunUntil(() => MainMenu.script != null && MainMenu.script.GetState() == MainMenu.State.MAIN && gameManager.ScenesAreReady(), 2000));
+		return gameManager;
+	}
+}
