@@ -9,8 +9,9 @@ public static class Program {
 		Debug.Log("Saves and settings go to " + Application.persistentDataPath);
 		GameScenes.Register();
 		GameScenes.Boot();
+		Debug.Log("Boot: GameManager started, loading the ui, audio and menu scenes");
 		if (!Engine.RunUntil(() => MainMenu.script != null && MainMenu.script.GetState() == MainMenu.State.MAIN && GameManager.script.ScenesAreReady())) return 1;
-		Debug.Log("Main menu open: state " + MainMenu.script.GetState());
+		Debug.Log("Main menu open: in main menu " + GameManager.script.InMainMenu() + ", story state " + IngameStateManager.script.GetStateName());
 
 		Debug.Log("Clicking New game");
 		GameObject.Find("New game").GetComponent<Button>().onClick.Invoke();
