@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +16,15 @@ public abstract class WorldTest : IDisposable {
 		Engine.Reset();
 		GameManager.SUBTITLES = true;
 		GameManager.SCREENSHOT_MODE = false;
+		PlayerHandler.WORLD_POS_SET = false;
+		SporeTrigger.hasPlayerInside = SporeTrigger.isMinosFinalInfection = false;
+		CinematicsManager.IS_PLAYING = AudioSystem.IS_READY = HeartBeat.CURRENTLY_PLAYING_AUDIO = false;
+		ControlSettingsButton.MOUSE_SENSITIVITY = ControlSettingsButton.JOYSTICK_SENSITIVITY = 1f;
+		ControlSettingsButton.INVERT_Y = false;
+		// No save slot is current, as at start
+		typeof(SaveSystem).GetField("currentSlotId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
 		SaveSystem.Init();
+		SaveSystem.LoadFiles();
 	}
 
 	public void Dispose() {

@@ -47,7 +47,9 @@ namespace UnityEngine {
             IEnumerable<Object> found = typeof(GameObject).IsAssignableFrom(type)
                 ? Engine.gameObjects.Where(g => g.activeInHierarchy)
                 : Engine.components.Where(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy);
-            return found.ToArray();
+            Object[] all = found.ToArray(), typed = (Object[])Array.CreateInstance(type, all.Length); // an array of the type asked, as Unity's
+            Array.Copy(all, typed, all.Length);
+            return typed;
         }
     }
 

@@ -29,6 +29,7 @@ namespace UnityEngine {
 
         public static void Simulate(float step) {
             foreach (Rigidbody rb in Engine.components.OfType<Rigidbody>().Where(Live).ToList()) {
+                if (rb.pending.HasValue) { rb.transform.position = rb.pending.Value; rb.pending = null; }
                 if (rb.isKinematic) continue;
                 if (rb.useGravity) rb.velocity += gravity * step;
                 rb.velocity *= Mathf.Max(0f, 1f - rb.drag * step);
@@ -183,7 +184,9 @@ namespace UnityEngine {
         public float angularDrag { get; set; } = 0.05f;
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
+        // As Unity's: a position set moves the body; its transform follows at the next physics step.
+        [NonSerialized] internal Vector3? pending;
+        public Vector3 position { get { return pending ?? transform.position; } set { pending = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
         static Vector3 Change(Vector3 f, ForceMode mode, float mass) {

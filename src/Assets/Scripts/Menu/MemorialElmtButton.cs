@@ -66,7 +66,6 @@ public class MemorialElmtButton : MonoBehaviour
         if (saveId < 0)
             return;
 
-        saveId = 0;
 
         IngameState.State stateToLoad = IngameState.State.SECRET_PATH_START;
         ScenePty.Name levelIdToLoad = ScenePty.Name.SECRET_PATH;

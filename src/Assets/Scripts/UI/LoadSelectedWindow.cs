@@ -23,6 +23,11 @@ public class LoadSelectedWindow : MonoBehaviour
 	// Use this for initialization
 	void Start ()
     {
+        loadButton.onClick.AddListener(delegate { Load(); });
+        deleteButton.onClick.AddListener(delegate { Delete(); });
+        deleteYesButton.onClick.AddListener(delegate { DeleteYes(); });
+        deleteNoButton.onClick.AddListener(delegate { DeleteNo(); });
+        cancelButton.onClick.AddListener(delegate { Cancel(); });
 	}
 
     public void Init(int saveSlotId, string description, Sprite previewSprite, ScenePty.Zone zone)
@@ -36,11 +41,6 @@ public class LoadSelectedWindow : MonoBehaviour
         descriptionText.text = description;
 
 
-        loadButton.onClick.AddListener(delegate { Load(); });
-        deleteButton.onClick.AddListener(delegate { Delete(); });
-        deleteYesButton.onClick.AddListener(delegate { DeleteYes(); });
-        deleteNoButton.onClick.AddListener(delegate { DeleteNo(); });
-        cancelButton.onClick.AddListener(delegate { Cancel(); });
 
         SetButtons(false);
     }

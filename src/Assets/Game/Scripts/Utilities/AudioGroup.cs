@@ -29,10 +29,10 @@ public class AudioGroup {
 	}
 
 	public AudioPty Play(AudioElmt audioElmt, int clipIndex, Vector3 position, float volume) {
-		// a free player, else the quietest one
+		// a free player (a paused one, in the in-game menu, keeps its place), else the quietest one
 		int p = 0;
 		for(int i = 0; i < players.Count; i++) {
-			if(!players[i].GetAudioSource().isPlaying) {
+			if(!players[i].GetAudioSource().isPlaying && players[i].GetAudioSource().time == 0) {
 				p = i;
 				break;
 			}
