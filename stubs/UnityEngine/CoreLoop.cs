@@ -74,7 +74,7 @@ namespace UnityEngine {
         static List<Component> Live() { return components.Where(c => !c.destroyed && c.EngineEnabled && c.go.activeInHierarchy).ToList(); }
         static void ForStarted(string message) { foreach (Component c in Live()) if (c.started) Send(c, message); }
 
-        // Messages: a script's method of that name, private too, with no parameter or with the one given.
+        // Messages: a script's method of that name, private too, with no parameter or with the ones given.
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         internal static bool Send(Component c, string message, params object[] args) {
             if (c.destroyed || !(c is MonoBehaviour)) return false;
@@ -82,12 +82,12 @@ namespace UnityEngine {
             if (!methods.TryGetValue((c.GetType(), message), out m)) {
                 for (Type t = c.GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(x => x.Name == message && x.GetParameters().Length <= 1).OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
+                        .Where(x => x.Name == message && x.GetParameters().Length <= Math.Max(1, args.Length)).OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
                 methods[(c.GetType(), message)] = m;
             }
             if (m == null) return false;
             try {
-                object result = m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { args.Length > 0 ? args[0] : null });
+                object result = m.Invoke(c, m.GetParameters().Length == 0 ? null : m.GetParameters().Length > 1 ? args : new[] { args.Length > 0 ? args[0] : null });
                 if (result is IEnumerator routine) ((MonoBehaviour)c).StartCoroutine(routine);
             } catch (TargetInvocationException e) {
                 Debug.LogException(e.InnerException);

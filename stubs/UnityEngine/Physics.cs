@@ -204,7 +204,7 @@ namespace UnityEngine {
             AddTorque(Vector3.Cross(position - transform.position, force), mode);
         }
         public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - transform.position); }
-        public void MovePosition(Vector3 position) { transform.position = position; }
+        public void MovePosition(Vector3 position) { pending = null; transform.position = position; }
         public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
         public void WakeUp() { }
     }

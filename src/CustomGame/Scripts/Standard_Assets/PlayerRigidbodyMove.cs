@@ -716,7 +716,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
                 noRideTimer = 0;
                 rideSystem = sceneRideSystems[idToRide];
                 Vector3 railOffsetLocal = Quaternion.LookRotation(rideSystem.GetDir(position)) * movementSettings.railOffset;
-                playerRigidbody.position = rideSystem.GetPos(position - railOffsetLocal) + railOffsetLocal;
+                transform.position = playerRigidbody.position = rideSystem.GetPos(position - railOffsetLocal) + railOffsetLocal;
                 attachedSpeed = 20;
                 SetState(State.RIDE);
             }

@@ -10,6 +10,7 @@ public class ShakeEffect : MonoBehaviour {
   private Quaternion rotOffset;
   private float continuousShakeFactor;
   private AudioPty audioPty;
+  private Coroutine fade;
 
   void Start() {
     continuousShakeFactor = 0f;
@@ -28,15 +29,15 @@ public class ShakeEffect : MonoBehaviour {
   void IngameStateUpdate() {
     for(int f = 0; f < stateConditions.Length; f++) {
       if(IngameStateManager.script.GetStateName() == stateConditions[f]) {
-        StopAllCoroutines();
-        StartCoroutine(ShakeFadeIn());
+        if(fade != null) StopCoroutine(fade);
+        fade = StartCoroutine(ShakeFadeIn());
         return;
       }
     }
     
     if(continuousShakeFactor > 0f) {
-      StopAllCoroutines();
-      StartCoroutine(ShakeFadeOut());
+      StopCoroutine(fade);
+      fade = StartCoroutine(ShakeFadeOut());
     }
   }
 
