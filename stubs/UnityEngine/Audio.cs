@@ -28,7 +28,6 @@ namespace UnityEngine {
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         [NonSerialized] float m_time;
         [NonSerialized] bool playing, paused;
         [NonSerialized] int lastFrame = -2;

@@ -7,7 +7,6 @@ public class AudioGroup {
 	public string name;
 	public int size = 1;
 	public bool loop;
-	public float spatialBlend;
 	public AudioParams.VolumeType volumeType; // MASTER: the listener's volume only
 
 	private List<AudioPty> players = new List<AudioPty>();
@@ -22,7 +21,6 @@ public class AudioGroup {
 			AudioSource audioSource = obj.AddComponent<AudioSource>();
 			audioSource.playOnAwake = false;
 			audioSource.loop = loop;
-			audioSource.spatialBlend = spatialBlend;
 			players.Add(obj.AddComponent<AudioPty>());
 			volumes.Add(0);
 		}
