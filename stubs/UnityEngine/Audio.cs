@@ -30,7 +30,6 @@ namespace UnityEngine {
         public bool playOnAwake { get; set; } = true;
         [NonSerialized] float m_time;
         [NonSerialized] bool playing, paused;
-        [NonSerialized] int lastFrame = -2;
 
         public bool isPlaying { get { return playing && !paused && isActiveAndEnabled; } }
         public float time { get { return m_time; } set { m_time = clip == null ? 0f : Mathf.Clamp(value, 0f, clip.length); } }
@@ -43,14 +42,11 @@ namespace UnityEngine {
         public void Pause() { paused = playing; }
         public void UnPause() { paused = false; }
 
-        // Each frame: a source switched off has stopped; one switched on (first frame, or after being off) plays
-        // if playOnAwake; a playing one moves on by the scaled frame time, to the clip's end unless it loops.
+        // A source switched off stops; one switched on plays if playOnAwake. Each frame a playing one moves on
+        // by the scaled frame time, to the clip's end unless it loops.
+        internal override void OnEngineEnable(bool on) { if (!on) Stop(); else if (playOnAwake && !playing) Play(); }
+
         internal override void OnEngineFrame() {
-            if (lastFrame < Time.frameCount - 1) {
-                if (lastFrame != -2) Stop();
-                if (playOnAwake && !playing) Play();
-            }
-            lastFrame = Time.frameCount;
             if (!isPlaying) return;
             m_time += Time.deltaTime * pitch;
             if (m_time < clip.length) return;

@@ -97,7 +97,7 @@ namespace UnityEngine {
 
         internal static void Wake(Component c) {
             if (!c.awoken) { c.awoken = true; Send(c, "Awake"); }
-            if (c.EngineEnabled && !c.destroyed) Send(c, "OnEnable");
+            if (c.EngineEnabled && !c.destroyed) { Send(c, "OnEnable"); c.OnEngineEnable(true); }
         }
 
         static IEnumerable<GameObject> ActiveTree(GameObject g) {
@@ -110,7 +110,7 @@ namespace UnityEngine {
             foreach (GameObject d in ActiveTree(g).ToList())
                 foreach (Component c in d.components.ToList()) {
                     if (active) Wake(c);
-                    else if (c.awoken) { if (c.EngineEnabled) Send(c, "OnDisable"); if (c is MonoBehaviour mb) StopCoroutines(mb); }
+                    else if (c.awoken) { if (c.EngineEnabled) { Send(c, "OnDisable"); c.OnEngineEnable(false); } if (c is MonoBehaviour mb) StopCoroutines(mb); }
                 }
         }
 
@@ -132,7 +132,7 @@ namespace UnityEngine {
                 }
             } else if (obj is Component c) {
                 if (c is Transform) { DestroyNow(c.go); return; }
-                if (c.awoken && c.go.activeInHierarchy && c.EngineEnabled) Send(c, "OnDisable");
+                if (c.awoken && c.go.activeInHierarchy && c.EngineEnabled) { Send(c, "OnDisable"); c.OnEngineEnable(false); }
                 if (c.awoken) Send(c, "OnDestroy");
                 if (c is MonoBehaviour mb) StopCoroutines(mb);
                 c.go.components.Remove(c);

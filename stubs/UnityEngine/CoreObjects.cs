@@ -72,6 +72,7 @@ namespace UnityEngine {
         }
         // Stand-in hooks: the engine's own components act each frame here, and know when they are switched on or off.
         internal virtual void OnEngineFrame() { }
+        internal virtual void OnEngineEnable(bool on) { }
         internal virtual bool EngineEnabled { get { return true; } }
     }
 
@@ -82,7 +83,7 @@ namespace UnityEngine {
             set {
                 if (m_enabled == value) return;
                 m_enabled = value;
-                if (awoken && go.activeInHierarchy && this is MonoBehaviour) Engine.Send(this, value ? "OnEnable" : "OnDisable");
+                if (awoken && go.activeInHierarchy) { Engine.Send(this, value ? "OnEnable" : "OnDisable"); OnEngineEnable(value); }
             }
         }
         public bool isActiveAndEnabled { get { return m_enabled && go.activeInHierarchy; } }

@@ -15,7 +15,6 @@ namespace UnityEngine.Playables {
         [field: NonSerialized] public event Action<PlayableDirector> stopped;
         [NonSerialized] PlayState m_state;
         [NonSerialized] bool active;
-        [NonSerialized] int lastFrame = -2;
         public PlayState state { get { return m_state; } }
         public double time { get; set; }
         public double duration { get { return playableAsset == null ? 0 : playableAsset.duration; } }
@@ -30,12 +29,9 @@ namespace UnityEngine.Playables {
             if (active) { active = false; stopped?.Invoke(this); }
         }
 
+        internal override void OnEngineEnable(bool on) { if (!on) Stop(); else if (playOnAwake && !active) Play(); }
+
         internal override void OnEngineFrame() {
-            if (lastFrame < Time.frameCount - 1) {
-                if (lastFrame != -2) Stop();
-                if (playOnAwake && !active) Play();
-            }
-            lastFrame = Time.frameCount;
             if (m_state != PlayState.Playing) return;
             time += Time.deltaTime;
             if (time >= duration) Stop();

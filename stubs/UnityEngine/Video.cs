@@ -14,19 +14,15 @@ namespace UnityEngine.Video {
         [field: NonSerialized] public event EventHandler loopPointReached;
         [NonSerialized] bool playing;
         [NonSerialized] double m_time;
-        [NonSerialized] int lastFrame = -2;
 
         public bool isPlaying { get { return playing && isActiveAndEnabled; } }
         public double time { get { return m_time; } set { m_time = value; } }
         public void Play() { playing = clip != null; }
         public void Stop() { playing = false; m_time = 0; }
 
+        internal override void OnEngineEnable(bool on) { if (!on) Stop(); else if (playOnAwake && !playing) Play(); }
+
         internal override void OnEngineFrame() {
-            if (lastFrame < Time.frameCount - 1) {
-                if (lastFrame != -2) Stop();
-                if (playOnAwake && !playing) Play();
-            }
-            lastFrame = Time.frameCount;
             if (!playing) return;
             m_time += Time.deltaTime;
             if (m_time < clip.length) return;
