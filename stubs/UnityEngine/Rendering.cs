@@ -38,7 +38,6 @@ namespace UnityEngine {
         }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { Buffers(evt).Add(buffer); }
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { Buffers(evt).Remove(buffer); }
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt) { return Buffers(evt).ToArray(); }
     }
 
     public class Renderer : Component {
@@ -169,13 +168,11 @@ namespace UnityEngine {
         public void SetColor(string name, Color value) { values[Shader.PropertyToID(name)] = value; }
         public Color GetColor(string name) { return Shader.Get(values, name, default(Color)); }
         public void SetVector(string name, Vector4 value) { values[Shader.PropertyToID(name)] = value; }
-        public Vector4 GetVector(string name) { return Shader.Get(values, name, default(Vector4)); }
         public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
         public Texture GetTexture(string name) { return Shader.Get<Texture>(values, name, null); }
         // A texture's scale and offset live in its "_ST" vector (scale x, y, offset x, y), as in Unity's shaders.
         Vector4 ST(string name) { return Shader.Get(values, name + "_ST", new Vector4(1f, 1f, 0f, 0f)); }
         public void SetTextureOffset(string name, Vector2 value) { Vector4 st = ST(name); SetVector(name + "_ST", new Vector4(st.x, st.y, value.x, value.y)); }
-        public Vector2 GetTextureOffset(string name) { Vector4 st = ST(name); return new Vector2(st.z, st.w); }
         public void SetTextureScale(string name, Vector2 value) { Vector4 st = ST(name); SetVector(name + "_ST", new Vector4(value.x, value.y, st.z, st.w)); }
         public Vector2 GetTextureScale(string name) { Vector4 st = ST(name); return new Vector2(st.x, st.y); }
     }
