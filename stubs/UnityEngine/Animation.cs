@@ -16,7 +16,6 @@ namespace UnityEngine {
     public struct AnimatorStateInfo {
         internal int hash;
         public int shortNameHash { get { return hash; } }
-        public bool IsName(string name) { return Animator.StringToHash(name) == hash; }
     }
 
     public class Animator : Behaviour {
@@ -34,12 +33,9 @@ namespace UnityEngine {
 
         public void SetBool(string name, bool value) { Set(name, value ? 1 : 0, AnimatorControllerParameterType.Bool); }
         public void SetFloat(string name, float value) { Set(name, value, AnimatorControllerParameterType.Float); }
-        public void SetInteger(string name, int value) { Set(name, value, AnimatorControllerParameterType.Int); }
         public void SetTrigger(string name) { Set(name, 1, AnimatorControllerParameterType.Trigger); }
-        public void ResetTrigger(string name) { Set(name, 0, AnimatorControllerParameterType.Trigger); }
         public bool GetBool(string name) { return Get(name) != 0; }
         public float GetFloat(string name) { return Get(name); }
-        public int GetInteger(string name) { return (int)Get(name); }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { state = new AnimatorStateInfo { hash = stateNameHash }; }

@@ -370,7 +370,6 @@ namespace UnityEngine {
         public static void LogException(Exception e) { LogError(e); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Resources {
@@ -437,7 +436,6 @@ namespace UnityEngine.SceneManagement {
         public static int sceneCount { get { return scenes.Count; } }
         public static Scene GetSceneAt(int index) { return new Scene(scenes[index].handle); }
         public static Scene GetActiveScene() { return new Scene(active); }
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; active = creationScene = scene.handle; return true; }
         public static Scene GetSceneByName(string name) { return new Scene(scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) {

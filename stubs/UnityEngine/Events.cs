@@ -8,7 +8,6 @@ namespace UnityEngine.Events {
     public abstract class UnityEventBase {
         [NonSerialized] List<Delegate> m_calls;
         internal List<Delegate> calls { get { return m_calls ?? (m_calls = new List<Delegate>()); } }
-        public void RemoveAllListeners() { calls.Clear(); }
     }
 
     [Serializable]

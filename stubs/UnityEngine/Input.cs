@@ -17,7 +17,6 @@ namespace UnityEngine {
         // axes by name: "Mouse X", "Mouse Y", "Mouse ScrollWheel", and the gamepad's "Left Stick X" ... (see Rewired/Maps.cs).
         public static void SetKey(KeyCode key, bool down) { if (down) set.Add(key); else set.Remove(key); }
         public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
-        public static void SetJoystickButton(int button, bool down) => SetKey(KeyCode.JoystickButton0 + button, down);
         public static void SetAxisRaw(string axisName, float value) => setAxes[axisName] = value;
 
         internal static IEnumerable<KeyCode> heldKeys => held;

@@ -244,7 +244,6 @@ namespace UnityEngine {
             if (!layers.TryGetValue(layerName, out int layer)) layers[layerName] = layer = Math.Max(8, layers.Values.Max() + 1);
             return layer;
         }
-        public static string LayerToName(int layer) { return layers.FirstOrDefault(p => p.Value == layer).Key ?? ""; }
         public static int GetMask(params string[] layerNames) {
             int mask = 0;
             foreach (string n in layerNames) mask |= 1 << NameToLayer(n);

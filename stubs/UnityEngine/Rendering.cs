@@ -148,8 +148,6 @@ namespace UnityEngine {
         public static void SetGlobalColor(string name, Color value) { globals[PropertyToID(name)] = value; }
         public static void SetGlobalVector(string name, Vector4 value) { globals[PropertyToID(name)] = value; }
         public static float GetGlobalFloat(string name) { return Get(globals, name, 0f); }
-        public static Color GetGlobalColor(string name) { return Get(globals, name, default(Color)); }
-        public static Vector4 GetGlobalVector(string name) { return Get(globals, name, default(Vector4)); }
     }
 
     public class Material : Object {
@@ -168,12 +166,9 @@ namespace UnityEngine {
         public void SetColor(string name, Color value) { values[Shader.PropertyToID(name)] = value; }
         public Color GetColor(string name) { return Shader.Get(values, name, default(Color)); }
         public void SetVector(string name, Vector4 value) { values[Shader.PropertyToID(name)] = value; }
-        public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
-        public Texture GetTexture(string name) { return Shader.Get<Texture>(values, name, null); }
         // A texture's scale and offset live in its "_ST" vector (scale x, y, offset x, y), as in Unity's shaders.
         Vector4 ST(string name) { return Shader.Get(values, name + "_ST", new Vector4(1f, 1f, 0f, 0f)); }
         public void SetTextureOffset(string name, Vector2 value) { Vector4 st = ST(name); SetVector(name + "_ST", new Vector4(st.x, st.y, value.x, value.y)); }
-        public void SetTextureScale(string name, Vector2 value) { Vector4 st = ST(name); SetVector(name + "_ST", new Vector4(value.x, value.y, st.z, st.w)); }
         public Vector2 GetTextureScale(string name) { Vector4 st = ST(name); return new Vector2(st.x, st.y); }
     }
 

@@ -47,7 +47,6 @@ namespace UnityEngine.UI {
         float m_min = 0f, m_max = 1f, m_value;
         bool m_whole;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get { return m_min; } set { m_min = value; Set(m_value); } }
         public float maxValue { get { return m_max; } set { m_max = value; Set(m_value); } }
         public bool wholeNumbers { get { return m_whole; } set { m_whole = value; Set(m_value); } }
         public float value { get { return m_value; } set { Set(value); } }
