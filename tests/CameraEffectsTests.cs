@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Rendering;
 using UnityStandardAssets.ImageEffects;
 using Xunit;
 
@@ -17,7 +18,7 @@ public class CameraEffectsTests : WorldTest {
 	public void InAnEarthquakeStateTheShakeOffsetKeepsChanging() {
 		GameScenes.Boot();
 		GameObject player = GameScenes.Make("Player");
-		Rigidbody body = player.Add<Rigidbody>(r => r.isKinematic = true);
+		Rigidbody body = player.Add<Rigidbody>(r => r.useGravity = false);
 		Transform playerCam = GameScenes.Make("Player camera", player.transform).transform;
 		playerCam.localPosition = new Vector3(0, 1.6f, 0);
 		player.SetActive(true);
@@ -225,5 +226,10 @@ public class CameraEffectsTests : WorldTest {
 			Engine.Step();
 			Assert.Equal(snow, weather.effectMat.GetFloat("_SnowFact"));
 		}
+		Camera camera = cam.GetComponent<Camera>();
+		Assert.Single(camera.GetCommandBuffers(CameraEvent.BeforeLighting));
+		weather.enabled = false; // switched off, the effect stays off
+		Engine.Step();
+		Assert.Empty(camera.GetCommandBuffers(CameraEvent.BeforeLighting));
 	}
 }

@@ -9,11 +9,14 @@ using UnityEngine.UI;
 using Xunit;
 
 // The floor's part of the physics engine for a player standing on it: holds the body on its top (y = 0) and reports
-// the contact after each step of the player, as Unity's OnCollisionStay.
+// the contact after each physics step, as Unity's OnCollisionStay.
 public class MenuTestFloor : MonoBehaviour {
 	public Rigidbody body;
 
-	void FixedUpdate() {
+	void OnEnable() { Engine.PhysicsStep += Hold; }
+	void OnDisable() { Engine.PhysicsStep -= Hold; }
+
+	void Hold() {
 		if (body.position.y > 1.01f) return;
 		body.transform.position = new Vector3(body.position.x, 1f, body.position.z);
 		body.velocity = new Vector3(body.velocity.x, Mathf.Max(0f, body.velocity.y), body.velocity.z);

@@ -151,7 +151,7 @@ public class PlayerTests : PlayerWorldTest {
 		Key(KeyCode.W, true);
 		Play(30);
 		Assert.True(body.velocity.z > 5 && Mathf.Abs(body.velocity.x) < 0.1f);
-		Assert.True(hand.GetFloat("Speed") > 5);
+		Assert.Equal(body.velocity.magnitude, hand.GetFloat("Speed"), 1); // the walking speed: the push onto the floor lands at the physics step
 		Assert.True(move.IsWalking());
 
 		Input.SetAxisRaw("Mouse X", 45);

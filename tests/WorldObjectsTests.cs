@@ -151,7 +151,8 @@ public class WorldObjectsTests : WorldTest {
 		Assert.Single(pieces);
 		Assert.Equal(crate.transform.position, pieces[0].transform.parent.position);
 		Assert.Equal(Vector3.one * 2f, pieces[0].transform.parent.localScale);
-		Assert.True(pieces[0].velocity.magnitude > 1f); // blown apart
+		Engine.Step();
+		Assert.True(pieces[0].velocity.magnitude > 1f); // blown apart at the physics step
 
 		GameEventManager.CallRespawnOver();
 		Assert.True(mesh.activeSelf);
@@ -202,7 +203,11 @@ public class WorldObjectsTests : WorldTest {
 		}).ToArray();
 		MoveSystem move = train.Add<MoveSystem>(m => { m.type = MoveSystem.Type.TRAIN_SYSTEM; m.rail = rail; m.carts = carts; });
 		GameObject escape = GameScenes.Make("Escape train");
+		AudioSource rumble = escape.Add<AudioSource>();
+		Transform wheel = GameScenes.Make("Wheel", train.transform).transform;
 		escape.Add<EscapeTrain>(e => {
+			e.audioSources = new[] { rumble };
+			e.wheels = new[] { wheel };
 			e.trainMoveSystem = move;
 			e.speedCurve = AnimationCurve.Linear(0, 0, 1, 1);
 			e.escapeTrainParams = new[] { new EscapeTrainParams { state = IngameState.State.TRAIN_READY, t = 1f }, new EscapeTrainParams { state = IngameState.State.DIA_RIVER_DOOR, t = 3f } };
@@ -218,12 +223,20 @@ public class WorldObjectsTests : WorldTest {
 		Assert.True(train.activeSelf); // shown at its stop
 		Assert.Equal(50f, carts[0].transform.position.z, 1);
 		Assert.Equal(40f, carts[1].transform.position.z, 1);
+		Assert.Equal(0f, rumble.volume);
+		Assert.Equal(0.5f, rumble.pitch);
 
 		IngameStateManager.script.SetState(IngameState.State.DIA_RIVER_DOOR);
-		Engine.Run(100); // 2 s of the 4 the drive takes
+		Engine.Run(100); // 2 s of the 4 the drive takes, at 25 m/s
 		Assert.InRange(carts[0].transform.position.z, 80f, 120f);
+		Assert.Equal(25f, carts[0].velocity.magnitude, 1);
+		Assert.Equal(0.2f * 25f / 30f, rumble.volume, 3); // the rumble and the wheels follow the speed
+		Assert.Equal(0.5f + 0.5f * 25f / 30f, rumble.pitch, 3);
+		Assert.NotEqual(0f, wheel.localEulerAngles.x);
 		Assert.True(Engine.RunUntil(() => carts[0].transform.position.z > 149.9f, 2000));
 		Assert.Equal(140f, carts[1].transform.position.z, 1);
+		Engine.Run(2);
+		Assert.Equal(0f, rumble.volume); // stopped
 		Assert.Empty(Engine.errors);
 	}
 }

@@ -14,6 +14,8 @@ namespace UnityEngine {
     public static class Engine {
         public static float frameTime = 0.02f;
         public static event Action EarlyUpdate;
+        // The host's part of each physics step, after the bodies moved (contacts it resolves, as the physics engine would).
+        public static event Action PhysicsStep;
         public static readonly List<string> errors = new List<string>();
         internal static event Action OnReset;
         internal static List<GameObject> gameObjects = new List<GameObject>();
@@ -56,6 +58,7 @@ namespace UnityEngine {
                 Time.inFixedStep = true;
                 ForStarted("FixedUpdate");
                 Physics.Simulate(Time.fixedDeltaTime);
+                PhysicsStep?.Invoke();
                 Time.inFixedStep = false;
             }
             foreach (Component c in Live()) c.OnEngineFrame();
@@ -380,10 +383,12 @@ namespace UnityEngine {
         public static Camera main {
             get { return Engine.components.OfType<Camera>().FirstOrDefault(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera")); }
         }
+        // The camera's messages reach its enabled behaviours only, as Unity's.
+        List<Component> Enabled() { return gameObject.components.Where(c => c.EngineEnabled).ToList(); }
         internal void Render() {
-            foreach (Component c in gameObject.components.ToList()) { Engine.Send(c, "OnPreCull"); Engine.Send(c, "OnPreRender"); }
-            foreach (Component c in gameObject.components.ToList()) Engine.Send(c, "OnRenderImage", null, null);
-            foreach (Component c in gameObject.components.ToList()) Engine.Send(c, "OnPostRender");
+            foreach (Component c in Enabled()) { Engine.Send(c, "OnPreCull"); Engine.Send(c, "OnPreRender"); }
+            foreach (Component c in Enabled()) Engine.Send(c, "OnRenderImage", null, null);
+            foreach (Component c in Enabled()) Engine.Send(c, "OnPostRender");
         }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for Unity's physics module (Physics, Collider and its shapes, Rigidbody, RaycastHit, Collision,
 // ContactPoint, LayerMask): Unity is not available here. No simulation: a body keeps its values and the step
-// moves it by its velocity (gravity, plain drag); queries test colliders by their world bounds; trigger
-// messages are sent where a trigger's bounds overlap another collider's and one of them has a Rigidbody.
-// Collision messages are sent by the caller with a Collision it builds.
+// adds the forces given since the last step and moves it by its velocity (gravity, plain drag); queries test
+// colliders by their world bounds; trigger messages are sent where a trigger's bounds overlap another collider's
+// and one of them has a Rigidbody. Collision messages are sent by the caller with a Collision it builds (after
+// each step, through Engine.PhysicsStep).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +31,11 @@ namespace UnityEngine {
         public static void Simulate(float step) {
             foreach (Rigidbody rb in Engine.components.OfType<Rigidbody>().Where(Live).ToList()) {
                 if (rb.pending.HasValue) { rb.transform.position = rb.pending.Value; rb.pending = null; }
-                if (rb.isKinematic) continue;
+                Vector3 dv = rb.addedVelocity, dw = rb.addedAngularVelocity;
+                rb.addedVelocity = rb.addedAngularVelocity = Vector3.zero;
+                if (rb.isKinematic) { if (rb.moveFrom == null) rb.velocity = Vector3.zero; rb.moveFrom = null; continue; }
+                rb.velocity += dv;
+                rb.angularVelocity += dw;
                 if (rb.useGravity) rb.velocity += gravity * step;
                 rb.velocity *= Mathf.Max(0f, 1f - rb.drag * step);
                 rb.angularVelocity *= Mathf.Max(0f, 1f - rb.angularDrag * step);
@@ -186,6 +191,10 @@ namespace UnityEngine {
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         // As Unity's: a position set moves the body; its transform follows at the next physics step.
         [NonSerialized] internal Vector3? pending;
+        // As Unity's: forces are added at the next physics step; a kinematic body moved with MovePosition
+        // reports the velocity of its move over the step (moveFrom: where it stood when the step began).
+        [NonSerialized] internal Vector3 addedVelocity, addedAngularVelocity;
+        [NonSerialized] internal Vector3? moveFrom;
         public Vector3 position { get { return pending ?? transform.position; } set { pending = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
@@ -197,14 +206,18 @@ namespace UnityEngine {
                 default: return f;
             }
         }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += Change(force, mode, mass); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { angularVelocity += Change(torque, mode, mass); }
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { addedVelocity += Change(force, mode, mass); }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { addedAngularVelocity += Change(torque, mode, mass); }
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) {
             AddForce(force, mode);
             AddTorque(Vector3.Cross(position - transform.position, force), mode);
         }
         public Vector3 GetPointVelocity(Vector3 worldPoint) { return velocity + Vector3.Cross(angularVelocity, worldPoint - transform.position); }
-        public void MovePosition(Vector3 position) { pending = null; transform.position = position; }
+        public void MovePosition(Vector3 position) {
+            pending = null;
+            if (isKinematic) { moveFrom = moveFrom ?? transform.position; velocity = (position - moveFrom.Value) / Time.fixedDeltaTime; }
+            transform.position = position;
+        }
         public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
         public void WakeUp() { }
     }
