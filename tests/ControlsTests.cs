@@ -80,6 +80,10 @@ public class ControlsTests : MenuWorldTest {
 		Assert.Equal("DownArrow", Label(backward));
 		Click(reset);
 		Assert.Equal("S", Label(backward));
+
+		RestartToMenu(); // the reset is kept
+		OpenControls(panel => backward = KeyButton(panel, "Move Straight", "Backward"));
+		Assert.Equal("S", Label(backward));
 		Assert.Empty(Engine.errors);
 	}
 

@@ -33,8 +33,11 @@ public class CreditsTests : WorldTest {
 		});
 		loadingUI.SetActive(true);
 		GameManager gameManager = StoryRig.Boot(IngameState.State.BACK_TO_FARM, ScenePty.Name.CREDITS);
+		SaveSystem.LaunchNewSlot();
+		string file = SaveSystem.GetCurrentSaveSlot().GetFileName();
 
 		Assert.True(Engine.RunUntil(() => picture != null && picture.sprite == pictures[0], 20));
+		Assert.True(GameWorld.ReadSave(file).gameFinished); // saved at the credits, with no player
 		float start = Time.time;
 		Engine.Run(160);
 		Assert.Same(pictures[1], picture.sprite);

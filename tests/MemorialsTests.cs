@@ -14,7 +14,7 @@ public class MemorialsTests : WorldTest {
 	[Fact]
 	public void BonusTakenIsValidatedAtTheNextCheckpointAndSaved() {
 		GameObject memorial = null;
-		Engine.RegisterScene("0_secret_path_part_1", s => { GameWorld.Checkpoint(0, true); memorial = Memorial(10); GameWorld.Checkpoint(20); });
+		Engine.RegisterScene("0_secret_path_part_1", s => { GameWorld.Checkpoint(0, true); memorial = Memorial(10); GameWorld.Checkpoint(20); GameWorld.Checkpoint(30); });
 		GameManager gameManager = GameWorld.BootToMenu();
 		SaveSystem.LaunchNewSlot();
 		string file = SaveSystem.GetCurrentSaveSlot().GetFileName();
@@ -29,6 +29,17 @@ public class MemorialsTests : WorldTest {
 		Assert.Equal(ScenePty.Zone.SECRET_PATH, saved.zone);
 		Assert.Equal(10, saved.id_X);
 		Assert.Equal(1, BonusManager.script.GetNbMemorials(ScenePty.Zone.SECRET_PATH));
+
+		for (int i = 0; i < 2; i++) { // the in-game menu opened and closed keeps the memorials of this game
+			Input.SetKey(KeyCode.Escape, true);
+			Engine.Run(2);
+			Input.SetKey(KeyCode.Escape, false);
+			Engine.Run(2);
+		}
+		Assert.False(gameManager.InMenu());
+		Assert.Equal(1, BonusManager.script.GetNbMemorials(ScenePty.Zone.SECRET_PATH));
+		GameWorld.MoveTo(30);
+		Assert.Single(GameWorld.ReadSave(file).memorialDatas);
 		Assert.Empty(Engine.errors);
 	}
 

@@ -69,11 +69,15 @@ public class SettingsTests : MenuWorldTest {
 			effects = Volume(panel, AudioParams.VolumeType.EFFECTS);
 			master = Volume(panel, AudioParams.VolumeType.MASTER);
 		});
-		AudioSource playing = GameEventManager.CallPlayAudioVolume("storyBegins", Vector3.zero, 0.8f).GetComponent<AudioSource>();
+		AudioPty story = GameEventManager.CallPlayAudioVolume("storyBegins", Vector3.zero, 0.8f);
+		AudioSource playing = story.GetComponent<AudioSource>();
 
 		effects.value = 0.5f;
 		Assert.Equal(0.5f, AudioParams.script.GetVolume(AudioParams.VolumeType.EFFECTS));
 		Assert.Equal(0.4f, playing.volume, 4);
+		story.FadeIn(0.1f);
+		Engine.Run(10);
+		Assert.Equal(0.4f, playing.volume, 4); // a fade aims at the new level
 		Assert.Equal(0.5f, GameEventManager.CallPlayAudio("click", Vector3.zero).GetComponent<AudioSource>().volume, 4);
 		try {
 			master.value = 0.25f;

@@ -40,7 +40,7 @@ public class BonusManager : MonoBehaviour {
 
     private void UpdateMenuData() {
         // Mise à jour des datas des memorials
-        memorialDatas.Clear();
+        memorialDatas = new List<MemorialData>();
         for (int i = 0; i < SaveSystem.GetSaveSlots().Count; i++) {
             for (int j = 0; j < SaveSystem.GetSaveSlots()[i].GetMemorialDatas().Count; j++) {
                 bool exist = false;

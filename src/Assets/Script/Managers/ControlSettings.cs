@@ -46,6 +46,7 @@ public class ControlSettings : MonoBehaviour {
         player.controllers.maps.LoadDefaultMaps(ControllerType.Keyboard);
         player.controllers.maps.LoadDefaultMaps(ControllerType.Mouse);
         GameEventManager.CallUpdateUI();
+        userDataStore_PlayerPrefs.Save();
     }
     
     public void ChangeControl(int actionId, int controllerMapId, int actionElementId, AxisRange axisRange) {

@@ -49,6 +49,7 @@ public class SaveSlot {
 
     // Gathers player's data
     public bool GatherData() {
+        gameFinished |= GameManager.script.GameIsFinished();
         // try to do it only if player is available
         if (PlayerHandler.script != null) {
 
@@ -61,7 +62,6 @@ public class SaveSlot {
 			stateId = PlayerHandler.script.GetLastCheckpointStateId();
 			zoneId = PlayerHandler.script.GetLastCheckpointZoneId();
             memorialDatas = BonusManager.script.GetMemorialDatas();
-            gameFinished |= GameManager.script.GameIsFinished();
             checkpointOk = true;
             versionControl = SaveSystem.CURRENT_VERSION_CONTROL;
             minSpent = SaveSystem.GetMinSpent();

@@ -62,6 +62,7 @@ public class AudioGroup {
 		for(int i = 0; i < players.Count; i++) {
 			AudioSource audioSource = players[i].GetAudioSource();
 			audioSource.volume = this.percent > 0 ? audioSource.volume / this.percent * percent : volumes[i] * percent;
+			players[i].SetVolumeMax(volumes[i] * percent); // what its fades and checks aim at
 		}
 		this.percent = percent;
 	}

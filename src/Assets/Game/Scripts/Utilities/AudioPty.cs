@@ -83,6 +83,7 @@ public class AudioPty : MonoBehaviour {
   public AudioSource GetAudioSource() { return audioSource; }
 
   public float GetVolumeMax() { return volume; }
+  public void SetVolumeMax(float volume) { this.volume = volume; }
   public void SetVolume(float volume) {
     audioSource.volume = volume;
   }
