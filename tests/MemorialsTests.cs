@@ -15,6 +15,8 @@ public class MemorialsTests : WorldTest {
 	public void BonusTakenIsValidatedAtTheNextCheckpointAndSaved() {
 		GameObject memorial = null;
 		Engine.RegisterScene("0_secret_path_part_1", s => { GameWorld.Checkpoint(0, true); memorial = Memorial(10); GameWorld.Checkpoint(20); GameWorld.Checkpoint(30); });
+		GameWorld.WriteSave("other.sav", ScenePty.Zone.SECRET_PATH, 1, ScenePty.Name.SECRET_PATH, IngameState.State.SECRET_PATH_START, false, SaveSystem.CURRENT_VERSION_CONTROL,
+			new MemorialData(new Vector3(50, 0, 0), ScenePty.Zone.SECRET_PATH));
 		GameManager gameManager = GameWorld.BootToMenu();
 		SaveSystem.LaunchNewSlot();
 		string file = SaveSystem.GetCurrentSaveSlot().GetFileName();
@@ -30,7 +32,7 @@ public class MemorialsTests : WorldTest {
 		Assert.Equal(10, saved.id_X);
 		Assert.Equal(1, BonusManager.script.GetNbMemorials(ScenePty.Zone.SECRET_PATH));
 
-		for (int i = 0; i < 2; i++) { // the in-game menu opened and closed keeps the memorials of this game
+		for (int i = 0; i < 2; i++) { // the in-game menu opened and closed keeps the memorials of this game, not those of another save
 			Input.SetKey(KeyCode.Escape, true);
 			Engine.Run(2);
 			Input.SetKey(KeyCode.Escape, false);

@@ -120,6 +120,11 @@ public class RidingTests : PlayerWorldTest {
 
 		GameEventManager.CallReloadRidingLevel();
 		Assert.Equal(new Vector3(0, 0, 500), world.transform.position);
+		GameObject counterweight = GameScenes.Make("Counterweight ride world");
+		counterweight.Add<RideWorld>(r => r.isRiverCounterWeight = true);
+		counterweight.SetActive(true);
+		Engine.Run(2); // the river counterweight's world ends at the level's entry
+		Assert.Equal(new Vector3(100, 50, 0), counterweight.transform.position);
 		Assert.Empty(Engine.errors);
 	}
 }

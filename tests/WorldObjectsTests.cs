@@ -210,7 +210,8 @@ public class WorldObjectsTests : WorldTest {
 			e.wheels = new[] { wheel };
 			e.trainMoveSystem = move;
 			e.speedCurve = AnimationCurve.Linear(0, 0, 1, 1);
-			e.escapeTrainParams = new[] { new EscapeTrainParams { state = IngameState.State.TRAIN_READY, t = 1f }, new EscapeTrainParams { state = IngameState.State.DIA_RIVER_DOOR, t = 3f } };
+			e.escapeTrainParams = new[] { new EscapeTrainParams { state = IngameState.State.TRAIN_READY, t = 1f }, new EscapeTrainParams { state = IngameState.State.DIA_RIVER_DOOR, t = 3f },
+				new EscapeTrainParams { state = IngameState.State.RIVER_TRAIN_DOOR_READY, t = 4f } };
 			e.speed = 0.5f;
 		});
 		train.SetActive(true);
@@ -237,6 +238,42 @@ public class WorldObjectsTests : WorldTest {
 		Assert.Equal(140f, carts[1].transform.position.z, 1);
 		Engine.Run(2);
 		Assert.Equal(0f, rumble.volume); // stopped
+
+		IngameStateManager.script.SetState(IngameState.State.RIVER_TRAIN_DOOR_READY);
+		Engine.Run(5); // drives on from where it stands
+		Assert.InRange(carts[0].transform.position.z, 150f, 155f);
+		Assert.Empty(Engine.errors);
+	}
+
+	// Spores rise over 6 s; a new call fades on from where they stand and ends at its goal.
+	[Fact]
+	public void SporesRiseAndSinkProgressively() {
+		GameObject spores = GameScenes.Make("Spores");
+		Transform moving = GameScenes.Make("Moving", spores.transform).transform;
+		spores.Add<SporeGeneration>(g => g.moveParent = moving);
+		spores.SetActive(true);
+		Engine.Step();
+		Assert.False(moving.gameObject.activeSelf);
+
+		GameEventManager.CallSporeGeneration(true);
+		Engine.Run(150);
+		Assert.InRange(moving.localPosition.y, -16f, -14f);
+		GameEventManager.CallSporeGeneration(false);
+		Engine.Run(2);
+		Assert.InRange(moving.localPosition.y, -16f, -14f);
+		Engine.Run(300);
+		Assert.False(moving.gameObject.activeSelf);
+	}
+
+	// A rotating part turns its body, here that of its child.
+	[Fact]
+	public void RotatingPartTurnsTheBodyOnItsChild() {
+		GameObject part = GameScenes.Make("Rotating part");
+		Rigidbody body = GameScenes.Make("Body", part.transform).Add<Rigidbody>();
+		part.Add<MoveSystem>(m => { m.type = MoveSystem.Type.ROTATE; m.rotAxis = Vector3.up; });
+		part.SetActive(true);
+		Engine.Run(10);
+		Assert.True(Vector3.Angle(Vector3.forward, body.rotation * Vector3.forward) > 1f);
 		Assert.Empty(Engine.errors);
 	}
 }

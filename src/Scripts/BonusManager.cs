@@ -42,6 +42,8 @@ public class BonusManager : MonoBehaviour {
         // Mise à jour des datas des memorials
         memorialDatas = new List<MemorialData>();
         for (int i = 0; i < SaveSystem.GetSaveSlots().Count; i++) {
+            // En jeu, seulement ceux de la partie en cours
+            if (!GameManager.script.InMainMenu() && SaveSystem.GetSaveSlots()[i] != SaveSystem.GetCurrentSaveSlot()) continue;
             for (int j = 0; j < SaveSystem.GetSaveSlots()[i].GetMemorialDatas().Count; j++) {
                 bool exist = false;
                 for (int k = 0; k < memorialDatas.Count; k++) {

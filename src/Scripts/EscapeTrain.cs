@@ -77,6 +77,7 @@ public class EscapeTrain : MonoBehaviour
 		if(index >= 0)
 		{
 			time = 0f;
+			t_start = Mathf.Lerp(t_start, t_end, percent);
 			t_end = escapeTrainParams[index].t;
 			if(!trainMoveSystem.gameObject.activeSelf) t_start = t_end;
 			trainMoveSystem.gameObject.SetActive(true);

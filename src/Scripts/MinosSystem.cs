@@ -34,7 +34,7 @@ public class MinosSystem : MonoBehaviour
 			{
 				for (int i = 0; i < qty; i++)
 				{
-					minosObjs[i].GetComponent<MinosAI>().Init(transform.position, R, speed);
+					if (minosObjs[i] != null) minosObjs[i].GetComponent<MinosAI>().Init(transform.position, R, speed);
 				}
 			}
 		}

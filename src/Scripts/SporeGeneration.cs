@@ -44,11 +44,13 @@ public class SporeGeneration : MonoBehaviour
 	IEnumerator VisibleProgressive(float goalPercent)
 	{
 		float t = 0f;
+		float startPercent = currentPercent;
 		float percent = currentPercent;
 
 		while(t <= 1f)
 		{
-			percent = Mathf.Lerp(currentPercent, goalPercent, t);
+			percent = Mathf.Lerp(startPercent, goalPercent, t);
+			currentPercent = percent;
 			SetVisible(percent, goalPercent > 0f);
 
 			yield return null;
@@ -56,8 +58,8 @@ public class SporeGeneration : MonoBehaviour
 			t += Time.deltaTime / 6f;
 		}
 
-		currentPercent = percent;
-		SetVisible(percent, goalPercent > 0f);
+		currentPercent = goalPercent;
+		SetVisible(goalPercent, goalPercent > 0f);
 	}
 
 	void SetVisible(float percent, bool fxOn)

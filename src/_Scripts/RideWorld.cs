@@ -87,11 +87,14 @@ public class RideWorld : MonoBehaviour
 
     bool TeleportToEnter(bool teleportPlayer = true)
     {
-        RideTransform rideTransform = (RideTransform)FindObjectOfType(typeof(RideTransform));
-        if (rideTransform != null && rideTransform.rideType == RideTransform.RideType.ENTER_LEVEL)
+        RideTransform[] rideTransforms = (RideTransform[])FindObjectsOfType(typeof(RideTransform));
+        for (int i = 0; i < rideTransforms.Length; i++)
         {
-            Teleport(rideTransform.transform, teleportPlayer);
-            return true;
+            if (rideTransforms[i].rideType == RideTransform.RideType.ENTER_LEVEL)
+            {
+                Teleport(rideTransforms[i].transform, teleportPlayer);
+                return true;
+            }
         }
         return false;
     }

@@ -46,7 +46,7 @@ public class TrainSensor : MonoBehaviour
             lastIntensity = lightObj.intensity;
         if (audioSource != null)
             lastVolume = audioSource.volume;
-        for (float t = 0; t <= 1; t += Time.deltaTime * 2)
+        for (float t = 0; t < 1 + Time.deltaTime * 2; t += Time.deltaTime * 2) // the last pass, at t >= 1, sets the goal values
         {
             if (isOutside)
             {

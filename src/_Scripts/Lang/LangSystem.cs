@@ -82,7 +82,7 @@ public class LangSystem : MonoBehaviour
     public string Get(string dataRef, string var0)
     {
         string0 = langDatas[currentLang].Get(dataRef);
-        string0 = string0.Replace("$var0", var0);
+        string0 = string0?.Replace("$var0", var0);
         return string0;
     }
 
@@ -99,7 +99,7 @@ public class LangSystem : MonoBehaviour
     public void SetLanguageIndex(int index)
     {
         currentLang = index;
-        currentLang %= langDatas.Count;
+        currentLang = (currentLang % langDatas.Count + langDatas.Count) % langDatas.Count;
         currentLang = Mathf.Clamp(currentLang, 0, langDatas.Count - 1);
 
         GameEventManager.CallLangSystemUpdate();

@@ -71,6 +71,11 @@ public class StartLift : MonoBehaviour
 		{
 			GetComponent<Animator>().Play(0, -1, 0);
 			isOver = false;
+			if(trigger)
+			{
+				CancelInvoke("DoorOpening");
+				Invoke("DoorOpening", animClipRef.length - animStopLoopEndOffset + 1.5f);
+			}
 		}
 	}
 }

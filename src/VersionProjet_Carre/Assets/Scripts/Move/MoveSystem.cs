@@ -268,7 +268,7 @@ public class MoveSystem : MonoBehaviour
                 break;
             case MoveSystem.Type.ROTATE:
 
-                GetComponent<Rigidbody>().MoveRotation(Quaternion.Euler(-rotAxis * fixedDeltaTime * speedValue) * GetMoveTransform().rotation);
+                GetMoveRigidbody().MoveRotation(Quaternion.Euler(-rotAxis * fixedDeltaTime * speedValue) * GetMoveTransform().rotation);
 
                 break;
             case MoveSystem.Type.FOLLOW_RAILS:
