@@ -212,6 +212,25 @@ public class CameraEffectsTests : WorldTest {
 	}
 
 	[Fact]
+	public void WaterDepthDrawsOnTheMainCameraWhileEnabled() {
+		Camera camera = MainCamera().GetComponent<Camera>();
+		camera.gameObject.SetActive(true);
+		GameObject water = GameScenes.Make("Water");
+		water.Add<MeshFilter>(f => f.sharedMesh = new Mesh());
+		water.Add<MeshRenderer>();
+		WaterDepthRenderer depth = water.Add<WaterDepthRenderer>();
+		water.SetActive(true);
+		foreach (bool on in new[] { true, false, true }) {
+			depth.enabled = on;
+			Engine.Step();
+			Assert.Equal(on ? 1 : 0, camera.GetCommandBuffers(CameraEvent.BeforeLighting).Length);
+		}
+		UnityEngine.Object.Destroy(water);
+		Engine.Step();
+		Assert.Empty(camera.GetCommandBuffers(CameraEvent.BeforeLighting));
+	}
+
+	[Fact]
 	public void SnowFallsInItsStates() {
 		GameScenes.Boot();
 		GameObject cam = MainCamera();

@@ -167,6 +167,9 @@ public class PlayerTests : PlayerWorldTest {
 		Key(KeyCode.A, true);
 		Play(30);
 		Assert.True(body.velocity.z > 5);
+		move.SetRot(Quaternion.Euler(-10, 30, 0)); // a view set looking slightly up stays so
+		Play(1);
+		Assert.Equal(-10f, Mathf.DeltaAngle(0, cam.localEulerAngles.x), 1);
 		Assert.Empty(Engine.errors);
 	}
 

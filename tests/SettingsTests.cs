@@ -112,6 +112,20 @@ public class SettingsTests : MenuWorldTest {
 	}
 
 	[Fact]
+	public void ResolutionKeepsTheCurrentModeWhenNoneIsTallerThan600() {
+		try {
+			Screen.resolutions = new[] { new Resolution { width = 640, height = 480 }, new Resolution { width = 800, height = 600 } };
+			Screen.SetResolution(800, 600, true);
+			ResolutionManager.Init();
+			Assert.Equal("800 x 600", ResolutionManager.GetResString(true));
+			Assert.Equal("800 x 600", Screen.width + " x " + Screen.height);
+		} finally {
+			Screen.resolutions = null;
+			ResolutionManager.Init();
+		}
+	}
+
+	[Fact]
 	public void GraphicsPresetSliderSetsTheQualityAndCamQualityAppliesIt() {
 		Slider preset = null, shadows = null;
 		OpenMenu();

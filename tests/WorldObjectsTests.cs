@@ -276,4 +276,20 @@ public class WorldObjectsTests : WorldTest {
 		Assert.True(Vector3.Angle(Vector3.forward, body.rotation * Vector3.forward) > 1f);
 		Assert.Empty(Engine.errors);
 	}
+
+	// Level meshes combined in parts under the 16-bit vertex limit: each part's collider takes that part's mesh.
+	[Fact]
+	public void CombinedCollidersTakeTheirPartsMesh() {
+		GameObject[] rocks = new GameObject[3];
+		for (int i = 0; i < 3; i++) {
+			rocks[i] = GameScenes.Make("Rock " + i);
+			Mesh mesh = new Mesh { vertices = new Vector3[30000] };
+			rocks[i].Add<MeshFilter>(f => f.sharedMesh = mesh);
+			rocks[i].Add<MeshCollider>(c => c.sharedMesh = mesh);
+		}
+		MeshCombiner.Combine(rocks);
+		MeshCollider[] colliders = Object.FindObjectsOfType<MeshCollider>();
+		Assert.Equal(2, colliders.Length);
+		Assert.All(colliders, c => Assert.Same(c.GetComponent<MeshFilter>().sharedMesh, c.sharedMesh));
+	}
 }

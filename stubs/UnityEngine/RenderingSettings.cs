@@ -14,9 +14,11 @@ namespace UnityEngine {
     public static class Screen {
         static Resolution R(int w, int h) { return new Resolution { width = w, height = h, refreshRate = 60 }; }
         static readonly Resolution desktop = R(1920, 1080);
-        // Smallest first, as Unity lists them.
+        // Smallest first, as Unity lists them; the setter is the stand-in's own, for hosts (null: these).
+        static Resolution[] modes;
         public static Resolution[] resolutions {
-            get { return new[] { R(800, 600), R(1024, 768), R(1280, 720), R(1366, 768), R(1600, 900), R(1920, 1080) }; }
+            get { return modes != null ? (Resolution[])modes.Clone() : new[] { R(800, 600), R(1024, 768), R(1280, 720), R(1366, 768), R(1600, 900), R(1920, 1080) }; }
+            set { modes = value; }
         }
         public static int width { get; private set; } = desktop.width;
         public static int height { get; private set; } = desktop.height;

@@ -8,6 +8,7 @@ public class WaterDepthRenderer : MonoBehaviour {
     public Material mat;
 
     CommandBuffer buffer;
+    Camera cam;
 
 	void Start ()
     {
@@ -23,7 +24,8 @@ public class WaterDepthRenderer : MonoBehaviour {
             buffer = new CommandBuffer();
             buffer.name = "Water Command";
 
-            Camera.main.AddCommandBuffer(CameraEvent.BeforeLighting, buffer);
+            cam = Camera.main;
+            cam.AddCommandBuffer(CameraEvent.BeforeLighting, buffer);
             GetComponent<MeshRenderer>().enabled = false;
         }
         else
@@ -33,5 +35,14 @@ public class WaterDepthRenderer : MonoBehaviour {
 
         buffer.DrawMesh(mesh, this.transform.localToWorldMatrix, mat);
 
+    }
+
+	void OnDisable ()
+    {
+        if (buffer != null && cam != null)
+        {
+            cam.RemoveCommandBuffer(CameraEvent.BeforeLighting, buffer);
+        }
+        buffer = null;
     }
 }

@@ -24,7 +24,11 @@ public class MeshCombiner
         {
             if (totalVertCount + objs[i].GetComponent<MeshFilter>().sharedMesh.vertexCount >= 65536)
             {
-                Combine(objs[0], combine.ToArray(), generateUV2);
+                GameObject part = Combine(objs[0], combine.ToArray(), generateUV2);
+                if (isMeshCollider)
+                {
+                    part.GetComponent<MeshCollider>().sharedMesh = part.GetComponent<MeshFilter>().sharedMesh;
+                }
 
                 combine.Clear();
                 totalVertCount = 0;
@@ -61,7 +65,7 @@ public class MeshCombiner
         combinedMesh.name += " Combined";
 
         combinedMesh.GetComponent<MeshFilter>().sharedMesh = new Mesh();
-        combinedMesh.GetComponent<MeshFilter>().sharedMesh.CombineMeshes(combine, true, true, true);
+        combinedMesh.GetComponent<MeshFilter>().sharedMesh.CombineMeshes(combine, true, true, false);
         combinedMesh.gameObject.SetActive(true);
         return combinedMesh;
     }

@@ -188,6 +188,7 @@ public class PlayerSounds : MonoBehaviour
         {
             if (ambientSounds == null || (int)lastAudioZoneLoaded == 0 || lastAudioZoneLoaded == ScenePty.Zone.SECRET_PATH || lastAudioZoneLoaded == ScenePty.Zone.HEART)
             {
+                lastAudioZoneLoaded = ScenePty.Zone.CANYON; // a zone of the wind breeze
                 StartCoroutine(ChangeAmbientSound("ambient_windBreeze"));
             }
         }

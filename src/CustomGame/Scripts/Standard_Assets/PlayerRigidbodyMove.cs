@@ -177,7 +177,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
 
 
     Vector3 shakeEffect;
-    float camShakePercent = 1;
+    float camShakePercent = 0;
 
 
     private Vector3 dirA, dirB;
@@ -823,6 +823,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
             if (isGroundedLastFrame == tmp)
             {
                 isGrounded = tmp;
+                groundContactNormalLastFrame = groundContactNormal;
             }
             else
             {
@@ -1094,7 +1095,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
 
     public void SetRot(Quaternion rot)
     {
-        Hangle = rot.eulerAngles.x;
+        Hangle = Mathf.DeltaAngle(0, rot.eulerAngles.x);
         Vangle = rot.eulerAngles.y;
     }
 
@@ -1115,7 +1116,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
 
     public bool IsWalking()
     {
-        return OnGround() && keyRequest.inputMove != Vector3.zero && !keyRequest.run;
+        return OnGround() && keyRequest.inputMove != Vector3.zero && (!keyRequest.run || WALK_ONLY);
     }
 
     public bool IsRunning()
@@ -1326,6 +1327,10 @@ public class PlayerRigidbodyMove : MonoBehaviour {
         if (camShakePercent > 0)
         {
             shakeEffect = new Vector3(Mathf.PerlinNoise(Time.time * 50, 0), Mathf.PerlinNoise(0, Time.time * 50), 0) * camShakePercent * 1;
+        }
+        else
+        {
+            shakeEffect = Vector3.zero;
         }
 
         cameraTransform.localRotation = Quaternion.Euler(Hangle + shakeEffect.x, 0, 0);

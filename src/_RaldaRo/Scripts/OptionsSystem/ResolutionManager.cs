@@ -41,6 +41,11 @@ public class ResolutionManager
                 }
             }
         }
+        if( compatibleResolutions.Count == 0 )
+        {
+            compatibleResolutions.Add( Screen.currentResolution );
+            resApplied = 0;
+        }
         if( resApplied < 0 )
         {
             resApplied = compatibleResolutions.Count - 1;
