@@ -89,7 +89,7 @@ public class AudioTests : WorldTest {
 	[Fact]
 	public void MusicFollowsTheStoryStateWithFades() {
 		GameScenes.Boot();
-		Sounds(4, 60f, "minosEnding", "epicIntro");
+		Sounds(4, 60f, "minosEnding", "epicIntro", "epic whoosh intro", "epicFull");
 		GameScenes.Make("Music").Add<MusicManager>().gameObject.SetActive(true);
 		Engine.Step();
 		Assert.Null(Playing("minosEnding"));
@@ -109,6 +109,14 @@ public class AudioTests : WorldTest {
 		Engine.Run(110);
 		Assert.Equal(0f, minosEnding.volume);
 		Assert.Equal(1f, epicIntro.volume);
+
+		IngameStateManager.script.SetState(IngameState.State.HEART_INSIDE_INFECTED); // back: the faded-out music plays again
+		Engine.Run(210);
+		Assert.Equal(1f, Playing("minosEnding").volume);
+		IngameStateManager.script.SetState(IngameState.State.HEART_MINOS_DESTROYED_LEAVING);
+		IngameStateManager.script.SetRidingPhase(true); // riding out starts the full epic music
+		Engine.Run(50);
+		Assert.NotNull(Playing("epicFull"));
 		Assert.Empty(Engine.errors);
 	}
 

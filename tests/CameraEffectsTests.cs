@@ -50,6 +50,8 @@ public class CameraEffectsTests : WorldTest {
 			IngameStateManager.script.SetState(IngameState.State.SECRET_PATH_GRAPPLE);
 			Engine.Run(60); // and fades out
 			Assert.All(Offsets(10), o => Assert.InRange(o.magnitude, 0f, 0.01f));
+			IngameStateManager.script.SetState(IngameState.State.SECRET_PATH_GRAPPLE_DAY); // and stays out
+			Assert.All(Offsets(10), o => Assert.InRange(o.magnitude, 0f, 0.01f));
 		}
 
 		body.velocity = Vector3.forward * 60f; // fast enough to shake
@@ -246,6 +248,13 @@ public class CameraEffectsTests : WorldTest {
 			Assert.Equal(snow, weather.effectMat.GetFloat("_SnowFact"));
 		}
 		Camera camera = cam.GetComponent<Camera>();
+		float[] smoothness = { 0.2f, 0.9f }; // each exclusion is drawn with its own smoothness
+		WeatherExclusion[] exclusions = smoothness.Select(s => GameScenes.Make("Exclusion").Add<WeatherExclusion>(e => e.smoothness = s)).ToArray();
+		foreach (WeatherExclusion e in exclusions) e.gameObject.SetActive(true);
+		Engine.Step();
+		Assert.Equal(smoothness, camera.GetCommandBuffers(CameraEvent.BeforeLighting)[0].commands.Where(c => c.op == "DrawMesh" && c.args[2] == weather.exclusionMat)
+			.Select(c => c.args[5] is MaterialPropertyBlock p ? p.GetFloat("_Smoothness") : weather.exclusionMat.GetFloat("_Smoothness")));
+		foreach (WeatherExclusion e in exclusions) e.gameObject.SetActive(false);
 		Assert.Single(camera.GetCommandBuffers(CameraEvent.BeforeLighting));
 		weather.enabled = false; // switched off, the effect stays off
 		Engine.Step();

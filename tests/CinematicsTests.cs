@@ -84,8 +84,29 @@ public class CinematicsTests : WorldTest {
 		Assert.Equal(new Vector3(10, 0, 0), player.transform.position);
 		Assert.InRange(director.time, 19.5, 20);
 		Engine.Run(100);
-		Assert.Equal(0f, AudioTests.Playing("escapeMusic").volume);
+		Assert.Null(AudioTests.Playing("escapeMusic")); // faded out and stopped
 		Assert.Empty(Engine.errors);
+	}
+
+	[Fact]
+	public void StoppingSubtitlesLeavesTheFadeAndStripesRunning() {
+		GameScenes.Lang();
+		UI_Cinematics ui = StoryRig.CinematicsUI();
+		Engine.Step();
+		int faded = 0;
+		foreach (bool byAudioEnd in new[] { false, true }) {
+			GameEventManager.CallLaunchSubtitle("ID_26_02");
+			GameEventManager.CallLaunchCinematicsFade(!byAudioEnd, () => faded++, 1f);
+			GameEventManager.CallLaunchCinematicsStripes(!byAudioEnd);
+			Engine.Run(10);
+			if (byAudioEnd) GameEventManager.CallAudioEnd("ID_26_02_theo"); else GameEventManager.CallStopSubtitle();
+			Engine.Run(60);
+			Assert.Equal(byAudioEnd ? 0f : 1f, ui.fullscreenImg.color.a);
+			Assert.Equal(!byAudioEnd, ui.stripes[0].gameObject.activeSelf);
+			if (!byAudioEnd) Assert.Equal(100f, ui.stripes[0].sizeDelta.y);
+		}
+		Assert.Equal(2, faded);
+		Assert.Equal(string.Empty, ui.subtitleText.text);
 	}
 
 	[Fact]

@@ -102,8 +102,12 @@ public class SavesTests : WorldTest {
 	[Fact]
 	public void DeleteRemovesOnlyTheChosenSaveAndLoadRestoresAnother() {
 		GameWorld.WriteSave("a.sav", ScenePty.Zone.CANYON, 1, ScenePty.Name.CANYON_PART_2, IngameState.State.CANYON_ENERGY_RESTORED);
+		SaveSlot played = GameWorld.ReadSave("a.sav");
+		played.minSpent = 90;
+		using (FileStream f = File.Create(Path.Combine(DataPath, "a.sav"))) new BinaryFormatter().Serialize(f, played);
 		GameWorld.WriteSave("b.sav", ScenePty.Zone.TRAIN, 2, ScenePty.Name.TRAIN_PART_1, IngameState.State.DIA_HOVER);
 		GameWorld.WriteSave("c.sav", ScenePty.Zone.RIVER, 3, ScenePty.Name.RIVER_PART_1, IngameState.State.DIA_RIVER_DOOR);
+		Engine.RegisterScene("2_canyon_part2", s => { GameWorld.Checkpoint(0, true); GameWorld.Checkpoint(20); });
 		GameManager gameManager = GameWorld.BootToMenu();
 		OpenLoadMenu();
 
@@ -121,6 +125,9 @@ public class SavesTests : WorldTest {
 		Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetSceneByName("2_canyon_part2").isLoaded, 500));
 		Assert.Equal(IngameState.State.CANYON_ENERGY_RESTORED, IngameStateManager.script.GetStateName());
 		Assert.Equal("a.sav", SaveSystem.GetCurrentSaveSlot().GetFileName());
+		GameWorld.WaitForPlayer();
+		GameWorld.MoveTo(20); // a checkpoint saves
+		Assert.Equal(90, GameWorld.ReadSave("a.sav").minSpent); // the earlier play time is kept
 	}
 }
 

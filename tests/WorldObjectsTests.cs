@@ -107,7 +107,7 @@ public class WorldObjectsTests : WorldTest {
 		GameObject line = GameScenes.Make("Line");
 		Transform start = GameScenes.Make("Start", line.transform).transform, end = GameScenes.Make("End", line.transform).transform;
 		end.position = new Vector3(0, 0, 100);
-		line.Add<MoveSystemHandler>(h => { h.movingPrefab = platform; h.start = start; h.end = end; h.distance = MoveSystemHandler.Distance.DIST_0; h.speed = MoveSystem.Speed.CRATE_SPEED; });
+		line.Add<MoveSystemHandler>(h => { h.movingPrefab = platform; h.start = start; h.end = end; h.distance = MoveSystemHandler.Distance.DIST_0; h.speed = MoveSystem.Speed.CRATE_SPEED; h.prewarmDelayPercent = 0.35f; });
 		line.SetActive(true);
 		Engine.Step();
 
@@ -120,6 +120,8 @@ public class WorldObjectsTests : WorldTest {
 		float z = last.transform.position.z;
 		Engine.Run(50);
 		Assert.Equal(z + 10f, last.transform.position.z, 0); // 10 units a second
+		Engine.Run(20);
+		Assert.InRange(Zs()[0], 0f, 2f); // the next one came 2 s less the prewarm delay (0.35 of the 2 s period) after the start
 		Engine.Run(500);
 		Assert.Equal(platforms.Length, line.GetComponentsInChildren<MoveSystem>(true).Length); // arrived ones start again
 		Assert.All(Zs(), v => Assert.InRange(v, 0f, 100f));
@@ -187,6 +189,14 @@ public class WorldObjectsTests : WorldTest {
 
 		GameEventManager.CallRespawning(Vector3.zero);
 		Assert.Equal(Vector3.zero, chains.transform.position);
+
+		GameScenes.Boot();
+		IngameStateManager.script.SetState(IngameState.State.RIVER_TRAIN_DOOR_READY);
+		chain.riverToHubChain = true;
+		GameEventManager.CallRespawning(Vector3.zero); // the train door is open: the chain waits at its end
+		GameEventManager.CallInteractionTrigger(Interaction.Type.COUNTERWEIGHT);
+		Engine.Run(50);
+		Assert.InRange(chains.transform.position.y, -300f, -299f);
 	}
 
 	[Fact]

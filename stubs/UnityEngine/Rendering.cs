@@ -173,6 +173,13 @@ namespace UnityEngine {
         public Vector2 GetTextureScale(string name) { Vector4 st = ST(name); return new Vector2(st.x, st.y); }
     }
 
+    // Values for one draw, over those of its material.
+    public class MaterialPropertyBlock {
+        readonly Dictionary<int, object> values = new Dictionary<int, object>();
+        public void SetFloat(string name, float value) { values[Shader.PropertyToID(name)] = value; }
+        public float GetFloat(string name) { return Shader.Get(values, name, 0f); }
+    }
+
     public class Texture : Object {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
@@ -272,6 +279,7 @@ namespace UnityEngine.Rendering {
         void Add(string op, params object[] args) { commands.Add(new Command { op = op, args = args }); }
 
         public void Clear() { commands.Clear(); }
+        public void Release() { commands.Clear(); }
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer = 0, FilterMode filter = FilterMode.Point,
             RenderTextureFormat format = RenderTextureFormat.Default) {
             Add("GetTemporaryRT", nameID, width, height, depthBuffer, filter, format);
@@ -279,8 +287,8 @@ namespace UnityEngine.Rendering {
         public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth) { Add("SetRenderTarget", color, depth); }
         public void SetRenderTarget(RenderTargetIdentifier[] colors, RenderTargetIdentifier depth) { Add("SetRenderTarget", colors.Clone(), depth); }
         public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { Add("Blit", source, dest); }
-        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1) {
-            Add("DrawMesh", mesh, matrix, material, submeshIndex, shaderPass);
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) {
+            Add("DrawMesh", mesh, matrix, material, submeshIndex, shaderPass, properties);
         }
     }
 }

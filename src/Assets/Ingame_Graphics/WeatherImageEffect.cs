@@ -52,8 +52,9 @@ public class WeatherImageEffect : MonoBehaviour {
 
 		// For each exclusion, draw the cube mesh shaped in the buffer
 		for (int i = 0; i < exclusionInstances.Count; i++) {
-            exclusionMat.SetFloat("_Smoothness", exclusionInstances[i].smoothness);
-            buffer.DrawMesh(cubeMesh, exclusionInstances[i].transform.localToWorldMatrix, exclusionMat);
+            MaterialPropertyBlock exclusionProps = new MaterialPropertyBlock();
+            exclusionProps.SetFloat("_Smoothness", exclusionInstances[i].smoothness);
+            buffer.DrawMesh(cubeMesh, exclusionInstances[i].transform.localToWorldMatrix, exclusionMat, 0, -1, exclusionProps);
         }
 
 
@@ -92,6 +93,7 @@ public class WeatherImageEffect : MonoBehaviour {
         if (bufferIngame != null) {
             GetComponent<Camera>().RemoveCommandBuffer(CameraEvent.BeforeLighting, bufferIngame);
             bufferIngame.Clear();
+            bufferIngame.Release();
             bufferIngame = null;
         }
     }

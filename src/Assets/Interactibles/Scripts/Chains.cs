@@ -46,6 +46,7 @@ public class Chains : MonoBehaviour
         if (riverToHubChain) {
             if (IngameStateManager.script.GetState().trainDoorOpened) {
                 transform.localPosition += dir * finalDistance;
+                distance = finalDistance;
             }
         }
     }

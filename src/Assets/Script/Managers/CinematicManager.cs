@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 
 public class UI_Cinematics : MonoBehaviour {
@@ -15,6 +16,7 @@ public class UI_Cinematics : MonoBehaviour {
 
     private Coroutine fadeCoroutine = null;
     private Coroutine stripesCoroutine = null;
+    private List<Coroutine> subtitleCoroutines = new List<Coroutine>();
     private string lastFileName = string.Empty;
 
     public delegate void ActionTrigger();
@@ -62,7 +64,7 @@ public class UI_Cinematics : MonoBehaviour {
                         data.dataRef.Substring(t + 1),
                         CultureInfo.InvariantCulture);
 
-                    StartCoroutine(DisplaySubtitle(data.data, timer));
+                    subtitleCoroutines.Add(StartCoroutine(DisplaySubtitle(data.data, timer)));
                 }
                 catch {
                     Debug.LogWarning("OnLaunchSubtitle: Cannot parse string to float");
@@ -72,8 +74,15 @@ public class UI_Cinematics : MonoBehaviour {
     }
     
     void OnStopSubtitle() {
-        StopAllCoroutines();
+        StopSubtitleCoroutines();
         subtitleText.text = string.Empty;
+    }
+
+    void StopSubtitleCoroutines() {
+        foreach (Coroutine coroutine in subtitleCoroutines) {
+            StopCoroutine(coroutine);
+        }
+        subtitleCoroutines.Clear();
     }
 
     IEnumerator DisplaySubtitle(string value, float timerInSec) {
@@ -92,7 +101,7 @@ public class UI_Cinematics : MonoBehaviour {
 
     void OnAudioEnd(string audioFileName) {
         if((lastFileName + "_theo").Equals(audioFileName)) {
-            StopAllCoroutines();
+            StopSubtitleCoroutines();
             subtitleText.text = string.Empty;
             subtitleText.color = new Color(1, 1, 1, 0);
         }

@@ -76,6 +76,7 @@ public class FogImageEffect : MonoBehaviour
         if (bufferIngame != null) {
             GetComponent<Camera>().RemoveCommandBuffer(CameraEvent.AfterImageEffectsOpaque, bufferIngame);
             bufferIngame.Clear();
+            bufferIngame.Release();
             bufferIngame = null;
         }
     }

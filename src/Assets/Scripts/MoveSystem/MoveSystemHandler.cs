@@ -191,8 +191,8 @@ public class MoveSystemHandler : MonoBehaviour
             tPrewarm = prewarmDelayPercent * period;
             while (tPrewarm > 0f)
             {
-                tPrewarm -= PREWARM_TICK;
                 Tick(Mathf.Min(tPrewarm, PREWARM_TICK));
+                tPrewarm -= PREWARM_TICK;
             }
             
             prewarmInitTimer    = timer;

@@ -14,7 +14,7 @@ public class SaveSystem
     private static List<SaveSlot> saveSlots = new List<SaveSlot>();     // A list containing all the save slot
     private static int currentSlotId = -1;                              // The number of the current save slot
 
-    private static float currentSlotLoadSecondsTime;                    // The time at which the slot has been loaded
+    private static float currentSlotLoadSecondsTime;                    // The time at which the slot has been loaded, less the minutes it had been played
 
     private static SettingsSlot settingsSlot;
 
@@ -61,6 +61,7 @@ public class SaveSystem
 
         saveSlots.Add(new SaveSlot());
         currentSlotId = saveSlots.Count - 1;
+        currentSlotLoadSecondsTime = Time.realtimeSinceStartup;
         Save();
     }
 
@@ -114,8 +115,11 @@ public class SaveSystem
                     {
                         all_saves.RemoveAt(all_saves.Count - 1);
                     }
+                    else
+                    {
+                        Debug.Log("Loaded File: " + filePaths[i] + "\nlevel: " + (ScenePty.Name)all_saves[all_saves.Count - 1].levelId + ", state: " + (IngameState.State)all_saves[all_saves.Count - 1].stateId + ", zone: " + (ScenePty.Zone)all_saves[all_saves.Count - 1].zoneId);
+                    }
 					fileRef.Close();
-                    Debug.Log("Loaded File: " + filePaths[i] + "\nlevel: " + (ScenePty.Name)all_saves[all_saves.Count - 1].levelId + ", state: " + (IngameState.State)all_saves[all_saves.Count - 1].stateId + ", zone: " + (ScenePty.Zone)all_saves[all_saves.Count - 1].zoneId);
                 }
                 catch (System.Exception e)
                 {
@@ -158,7 +162,7 @@ public class SaveSystem
         currentSlotId = id;
 
 
-        currentSlotLoadSecondsTime = Time.realtimeSinceStartup;
+        currentSlotLoadSecondsTime = Time.realtimeSinceStartup - GetCurrentSaveSlot().minSpent * 60f;
 
         // Load difficulty and ingame state
         Debug.Log((IngameState.State)GetCurrentSaveSlot().stateId);

@@ -10,6 +10,11 @@ public class CharacterAnim : MonoBehaviour
 	{
 	}
 
+	void OnEnable()
+	{
+		prevPos = transform.position;
+	}
+
 	void Update()
 	{
 		if(Time.deltaTime > 0f)

@@ -36,7 +36,7 @@ public class LanaBody : MonoBehaviour
 	{
 		if (IngameStateManager.script.GetState().trainDoorOpened)
 		{
-			Material[] newMats = bodyMeshRenderer.materials;
+			Material[] newMats = bodyMeshRenderer.sharedMaterials;
 
 			newMats[headMatIndex] = LanaInfectedHead;
 			newMats[bodyMatIndex] = LanaInfectedBody;

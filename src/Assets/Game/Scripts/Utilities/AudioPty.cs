@@ -95,6 +95,7 @@ public class AudioPty : MonoBehaviour {
       yield return null;
     }
     audioSource.volume = 0;
+    audioSource.Stop();
   }
 
   private IEnumerator ApplyFadeIn(float timer) {

@@ -5,6 +5,7 @@ public class MusicManager : MonoBehaviour {
   private AudioPty epicIntro;
   private AudioPty epicFull;
   private IngameState.State stateMem;
+  private bool ridingMem;
 
   void Start() {
   }
@@ -22,7 +23,8 @@ public class MusicManager : MonoBehaviour {
   }
 
   private void CheckMusic() {
-    if(stateMem == IngameStateManager.script.GetStateName()) return;
+    if(stateMem == IngameStateManager.script.GetStateName()
+      && (ridingMem == IngameStateManager.script.IsRidingPhase() || stateMem != IngameState.State.HEART_MINOS_DESTROYED_LEAVING)) return;
 
     switch(IngameStateManager.script.GetStateName()) {
       case IngameState.State.HEART_INSIDE_INFECTED:
@@ -53,6 +55,7 @@ public class MusicManager : MonoBehaviour {
     }
 
     stateMem = IngameStateManager.script.GetStateName();
+    ridingMem = IngameStateManager.script.IsRidingPhase();
   }
 
   private void PlayEpicFullDelayed() {

@@ -16,6 +16,7 @@ public class CameraDynamicResolution : MonoBehaviour {
     }
 
     void ResolutionUpdate() {
+        if(camRenderTarget != null) Destroy(camRenderTarget);
         camRenderTarget = new RenderTexture(ResolutionManager.GetCurrentWidth(), ResolutionManager.GetCurrentHeight(), 24);
 
         if(Screen.fullScreen) {

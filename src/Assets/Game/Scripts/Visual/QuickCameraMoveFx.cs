@@ -15,7 +15,7 @@ public class QuickCameraMoveFx : MonoBehaviour {
   }
   
   void Update() {
-    timerEnd = (startPos - endPos).magnitude / speed;
+    timerEnd = Mathf.Max((startPos - endPos).magnitude / speed, Mathf.Epsilon);
     timer += Time.deltaTime;
     if(timer > timerEnd) timer = 0f;
 

@@ -62,6 +62,7 @@ public class ShakeEffect : MonoBehaviour {
       continuousShakeFactor = 1f - t;
       yield return null;
     }
+    continuousShakeFactor = 0f;
   }
 
   private IEnumerator Shake() {
