@@ -138,7 +138,7 @@ public class Bird : MonoBehaviour {
     BirdSpot[] birdSpots = GameObject.FindObjectsOfType<BirdSpot>();
     for(int a = 0; a < birdSpots.Length; a++) {
       if(birdSpots[a].stateName == IngameStateManager.script.GetStateName()) {
-        if(targetQueue.Count == 0 || !targetQueue.Exists(target => target.tranform == birdSpots[a].transform)) {
+        if(!targetQueue.Exists(target => target.tranform == birdSpots[a].transform)) {
           targetQueue.Add(new Target(birdSpots[a].transform, birdSpots[a].stateName));
 
           for(int b = 0; b < birdSpots[a].leavingPos.Length; b++) {
