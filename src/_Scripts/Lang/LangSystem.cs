@@ -9,8 +9,7 @@ public class LangSystem : MonoBehaviour
     public List<LangData> langDatas = new List<LangData>();
     public TextAsset csvLangFile;
 
-    private string string0;
-    private string string1;
+    private string translatedText;
 
     public int currentLang = 0;
 
@@ -81,9 +80,9 @@ public class LangSystem : MonoBehaviour
 
     public string Get(string dataRef, string var0)
     {
-        string0 = langDatas[currentLang].Get(dataRef);
-        string0 = string0?.Replace("$var0", var0);
-        return string0;
+        translatedText = langDatas[currentLang].Get(dataRef);
+        translatedText = translatedText?.Replace("$var0", var0);
+        return translatedText;
     }
 
     public LangRefData[] GetAll(string dataRef)

@@ -56,12 +56,12 @@ public class UI_Cinematics : MonoBehaviour {
         lastFileName = fileName;
         LangRefData[] infos = LangSystem.script.GetAll(fileName);
         foreach (LangRefData data in infos) {
-            int t = data.dataRef.LastIndexOf(':');
-            if (t > -1) {
+            int colonIndex = data.dataRef.LastIndexOf(':');
+            if (colonIndex > -1) {
                 float timer;
                 try {
                     timer = float.Parse(
-                        data.dataRef.Substring(t + 1),
+                        data.dataRef.Substring(colonIndex + 1),
                         CultureInfo.InvariantCulture);
 
                     subtitleCoroutines.Add(StartCoroutine(DisplaySubtitle(data.data, timer)));

@@ -26,20 +26,20 @@ public class ControlSettingsButton : MonoBehaviour {
     private void Awake() {
         if(type == Type.MOUSE_SENSITIVITY ||
             type == Type.JOYSTICK_SENSITIVITY) {
-            object num = SaveSystem.GetSettings(type.ToString());
-            if(num != null) {
+            object saved = SaveSystem.GetSettings(type.ToString());
+            if(saved != null) {
                 if (type == Type.MOUSE_SENSITIVITY)
-                    MOUSE_SENSITIVITY = (float)num;
+                    MOUSE_SENSITIVITY = (float)saved;
                 if (type == Type.JOYSTICK_SENSITIVITY)
-                    JOYSTICK_SENSITIVITY = (float)num;
+                    JOYSTICK_SENSITIVITY = (float)saved;
 
-                GetComponent<Slider>().value = (float)num;
+                GetComponent<Slider>().value = (float)saved;
             }
         }
         else if (type == Type.INVERT_Y_AXIS) {
-            object num = SaveSystem.GetSettings(type.ToString());
-            if (num != null) {
-                INVERT_Y = (bool)num;
+            object saved = SaveSystem.GetSettings(type.ToString());
+            if (saved != null) {
+                INVERT_Y = (bool)saved;
             }
         }
     }

@@ -21,7 +21,7 @@ public class PlayerHandler : MonoBehaviour
     void Awake()
     {
         script = this;
-        IsWorldPosSet(false);
+        SetWorldPosSet(false);
     }
 
     void Start()
@@ -205,10 +205,10 @@ public class PlayerHandler : MonoBehaviour
     IEnumerator WorldPosSetNextFrame()
     {
         yield return null;
-        IsWorldPosSet(true);
+        SetWorldPosSet(true);
     }
 
-    void IsWorldPosSet(bool worldPosSet)
+    void SetWorldPosSet(bool worldPosSet)
     {
         WORLD_POS_SET = worldPosSet;
         GetComponent<CapsuleCollider>().enabled = worldPosSet;

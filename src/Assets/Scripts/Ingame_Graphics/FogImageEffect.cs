@@ -138,10 +138,10 @@ public class FogImageEffect : MonoBehaviour
 
 		Vector3 cameraWS = camtr.position;
 		float camHeight = cameraWS.y - height;
-		float camPosZ = (camHeight <= 0.0f) ? 1.0f : 0.0f;
+		float camBelowFog = (camHeight <= 0.0f) ? 1.0f : 0.0f;
 
 		Shader.SetGlobalVector("_CameraWS", cameraWS);
-		Shader.SetGlobalVector("_HeightParams", new Vector4(height, camHeight, camPosZ, heightDensity * 0.5f));
+		Shader.SetGlobalVector("_HeightParams", new Vector4(height, camHeight, camBelowFog, heightDensity * 0.5f));
 
 
 

@@ -26,10 +26,10 @@ public class GeneralSettingsButton : MonoBehaviour
         switch(type)
         {
             case Type.LANGUAGE:
-                object searchResult = SaveSystem.GetSettings(type.ToString());
-                if(searchResult != null)
+                object savedLanguage = SaveSystem.GetSettings(type.ToString());
+                if(savedLanguage != null)
                 {
-                    LangSystem.script.SetLanguageIndex((int)searchResult);
+                    LangSystem.script.SetLanguageIndex((int)savedLanguage);
                 }
                 else
                 {
@@ -42,18 +42,18 @@ public class GeneralSettingsButton : MonoBehaviour
                 break;
 
             case Type.SUBTITLES:
-                object searchResult3 = SaveSystem.GetSettings(type.ToString());
-                if (searchResult3 != null)
+                object savedSubtitles = SaveSystem.GetSettings(type.ToString());
+                if (savedSubtitles != null)
                 {
-                    GameManager.SUBTITLES = (bool)searchResult3;
+                    GameManager.SUBTITLES = (bool)savedSubtitles;
                 }
                 break;
 
             case Type.SLIDER:
-                object searchResult4 = SaveSystem.GetSettings(sliderVolumeType.ToString());
-                if (searchResult4 != null)
+                object savedVolume = SaveSystem.GetSettings(sliderVolumeType.ToString());
+                if (savedVolume != null)
                 {
-                    GameEventManager.CallSetVolume(sliderVolumeType, (float)searchResult4);
+                    GameEventManager.CallSetVolume(sliderVolumeType, (float)savedVolume);
                 }
                 break;
         }

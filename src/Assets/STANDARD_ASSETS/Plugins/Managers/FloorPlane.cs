@@ -25,14 +25,14 @@ public class FloorPlane : MonoBehaviour
     {
         if (PlayerHandler.script == null) return;
 
-        bool active = true;
+        bool hidePlane = true;
         if (Physics.Raycast(PlayerHandler.script.transform.position + Vector3.up * 0.5f,Vector3.down,out hitMem, 4f, mask, QueryTriggerInteraction.Ignore))
         {
             if (hitMem.normal.y > 0.75f && !HasRigidbody(hitMem.collider.transform))
             {
                 factor = Mathf.Clamp01(hitMem.normal.y*4 - 3);
                 lerpFactor = plane.activeSelf ? 20 * Time.deltaTime: 1;
-                active = false;
+                hidePlane = false;
                 newPos = hitMem.point + Vector3.up * HEIGHT_FLOOR * factor;
                 if (Vector3.up != hitMem.normal)
                 {
@@ -49,7 +49,7 @@ public class FloorPlane : MonoBehaviour
                 plane.SetActive(true);
             }
         }
-        if (active)
+        if (hidePlane)
         {
             plane.SetActive(false);
         }

@@ -256,12 +256,12 @@ public class ScenePty
 
     public static Name GetName(string level)
     {
-        Name[] array = (Name[])Enum.GetValues(typeof(Name));
-        for (int i = 0; i < array.Length; i++)
+        Name[] names = (Name[])Enum.GetValues(typeof(Name));
+        for (int i = 0; i < names.Length; i++)
         {
-            if (Get(array[i]).GetLevelToLoad().Equals(level))
+            if (Get(names[i]).GetLevelToLoad().Equals(level))
             {
-                return array[i];
+                return names[i];
             }
         }
         return Name.MENU;

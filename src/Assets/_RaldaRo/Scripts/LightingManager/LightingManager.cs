@@ -88,12 +88,12 @@ public class LightingManager : MonoBehaviour
                 StopCoroutine( changeLightingCoroutine );
             }
 
-            bool changeThisFrame = true;
+            bool sameSkyMaterial = true;
             if( GetLighting().skyParams.skyMaterialIndex != lightSettings[sceneLighting.lightSettingsIndex].skyParams.skyMaterialIndex )
             {
-                changeThisFrame = false;
+                sameSkyMaterial = false;
             }
-            if( firstLighting || !changeThisFrame )
+            if( firstLighting || !sameSkyMaterial )
             {
                 firstLighting = false;
                 SetLighting( lightSettings[sceneLighting.lightSettingsIndex] );

@@ -93,7 +93,7 @@ public class MoveSystem : MonoBehaviour
     private Material ropeMat;
     private bool initDone = false;
     private bool lockUpdate = false;
-    private bool tmpBool = false;
+    private bool onRail = false;
 
     private void Awake()
     {
@@ -359,25 +359,25 @@ public class MoveSystem : MonoBehaviour
                 break;
             case MoveSystem.Type.FOLLOW_RAILS:
                 tRail = criticalFactor;
-                tmpBool = rail.GetNextTransfrom(ref tRail, 0f, ref railPos, ref railRot);
+                onRail = rail.GetNextTransfrom(ref tRail, 0f, ref railPos, ref railRot);
                 GetMoveRigidbody().position = railPos;
                 GetMoveRigidbody().rotation = railRot * forwardRot;
                 GetMoveTransform().position = GetMoveRigidbody().position;
                 GetMoveTransform().rotation = GetMoveRigidbody().rotation;
-                lerpFactor = tmpBool ? 0 : 1;
+                lerpFactor = onRail ? 0 : 1;
                 break;
             case MoveSystem.Type.TRAIN_SYSTEM:
                 
                 for(int i = 0; i < tCarts.Length; i++)
                 {
                     tCarts[i] = rail.GetNextTimer(criticalFactor, initCartDistance[i]);
-                    tmpBool = rail.GetNextTransfrom(ref tCarts[i], 0f, ref railPos, ref railRot);
+                    onRail = rail.GetNextTransfrom(ref tCarts[i], 0f, ref railPos, ref railRot);
                     carts[i].position = railPos;
                     carts[i].rotation = railRot * forwardRot;
                     carts[i].transform.position = railPos;
                     carts[i].transform.rotation = railRot * forwardRot;
                 }
-                lerpFactor = tmpBool ? 0 : 1;
+                lerpFactor = onRail ? 0 : 1;
                 break;
         }
 
@@ -395,7 +395,7 @@ public class MoveSystem : MonoBehaviour
                     for (int i = 0; i < tCarts.Length; i++)
                     {
                         tCarts[i] = rail.GetNextTimer(t, initCartDistance[i]);
-                        tmpBool = rail.GetNextTransfrom(ref tCarts[i], 0f, ref railPos, ref railRot);
+                        onRail = rail.GetNextTransfrom(ref tCarts[i], 0f, ref railPos, ref railRot);
                         carts[i].MovePosition(railPos);
                         carts[i].MoveRotation(railRot * forwardRot);
                     }
