@@ -186,7 +186,7 @@ public class PlayerSounds : MonoBehaviour
     {
         if (ScenePty.GetName(GameManager.script.GetCurrentLevelName()) == ScenePty.Name.HUB)
         {
-            if (ambientSounds == null || (int)lastAudioZoneLoaded == 0 || lastAudioZoneLoaded == ScenePty.Zone.SECRET_PATH || lastAudioZoneLoaded == ScenePty.Zone.HEART)
+            if (ambientSounds == null || lastAudioZoneLoaded == ScenePty.Zone.NONE || lastAudioZoneLoaded == ScenePty.Zone.SECRET_PATH || lastAudioZoneLoaded == ScenePty.Zone.HEART)
             {
                 lastAudioZoneLoaded = ScenePty.Zone.CANYON; // a zone of the wind breeze
                 StartCoroutine(ChangeAmbientSound("ambient_windBreeze"));
@@ -299,7 +299,7 @@ public class PlayerSounds : MonoBehaviour
 
             if (waterCollider != null && waterCollider.transform.parent != null && waterCollider.transform.parent.GetComponent<Rail>() != null)
             {
-                pattern = Mathf.Clamp(waterCollider.transform.parent.GetComponent<Rail>().forceFactor * 0.5f, 0.1f, ZERO);
+                pattern = Mathf.Clamp(waterCollider.transform.parent.GetComponent<Rail>().forceFactor * 0.5f, 0.1f, 0.3f);
             }
             else
             {
@@ -338,7 +338,7 @@ public class PlayerSounds : MonoBehaviour
             float offset;
 
             dir = outsidePercentGoal - outsidePercent;
-            offset = Mathf.Sign(dir) * Time.deltaTime * ZERO;
+            offset = Mathf.Sign(dir) * Time.deltaTime * 0.3f;
             if (Mathf.Abs(offset) < Mathf.Abs(dir))
             {
                 outsidePercent += offset;

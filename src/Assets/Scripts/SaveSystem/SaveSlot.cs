@@ -35,9 +35,9 @@ public class SaveSlot {
     {
         GenerateFileName();
         checkpointOk = false;
-        levelId = 1;
-        stateId = 0;
-        zoneId = 1;
+        levelId = (int)ScenePty.Name.SECRET_PATH;
+        stateId = (int)IngameState.State.START;
+        zoneId = (int)ScenePty.Zone.SECRET_PATH;
         versionControl = SaveSystem.CURRENT_VERSION_CONTROL;
         dateTime = DateTime.Now;
         gameFinished = false;

@@ -8,7 +8,7 @@ public class WaterFxFade : MonoBehaviour
     Color[] fxStartColor;
 
     static float DIST_FADE      = 450f;
-    static float DIST_FADE_2    = 450f * 450f;
+    static float DIST_FADE_2    = DIST_FADE * DIST_FADE;
 
     float dist_2;
 	// Use this for initialization

@@ -307,7 +307,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
         // --- Camera ---
         if (state != State.ON_FLOOR)
         {
-            FOVgoal = Mathf.Lerp(FOV, FOV + 10, (playerRigidbody.velocity.magnitude - 5) / GRAPNEL_DIST_OK);
+            FOVgoal = Mathf.Lerp(FOV, FOV + 10, (playerRigidbody.velocity.magnitude - 5) / 40f);
         }
         else
         {
@@ -431,7 +431,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
 
                     MultiplyRelativeVelocity(1.2f);
 
-                    Jump(SHOOT_RADIUS_CONE_END);
+                    Jump(1.5f);
                     SetJumpDrag();
 
                     stuckOnFloor = false;
@@ -458,7 +458,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
                 }
                 else
                 {
-                    Move(keyRequest.inputMove, movementSettings.airForce * SHOOT_RADIUS_CONE_START, 0, airVelocityMax);
+                    Move(keyRequest.inputMove, movementSettings.airForce * 0.2f, 0, airVelocityMax);
                 }
 
                 if (keyRequest.jumpDown && hoverCount < 1 && GetComponent<PlayerHandler>().GetCapacities().hasHover)
@@ -1154,7 +1154,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
         
         if (state == State.RIDE)
         {
-            noRideTimer = RELOAD_THRESHOLD;
+            noRideTimer = 0.3f;
         }
         if (state == State.ATTACHED && newState != State.ATTACHED)
         {
@@ -1405,7 +1405,7 @@ public class PlayerRigidbodyMove : MonoBehaviour {
 
     private void ApplyStuckOnFloorForce()
     {
-        playerRigidbody.AddForce(-groundContactNormal * movementSettings.floorStuckForce * Mathf.Clamp01(SHOOT_RADIUS_CONE_START + 0.8f * GetRelativeVelocity().magnitude / 8.5f), ForceMode.VelocityChange);
+        playerRigidbody.AddForce(-groundContactNormal * movementSettings.floorStuckForce * Mathf.Clamp01(0.2f + 0.8f * GetRelativeVelocity().magnitude / 8.5f), ForceMode.VelocityChange);
     }
 
     private bool CableObstacleExists()
