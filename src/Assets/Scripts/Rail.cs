@@ -199,7 +199,7 @@ public class Rail : MonoBehaviour
 
         for (int i = 0; i < (controlNodes.Count - 1); i++)
         {
-            for (float t = (float)i; t < (float)i + 1f; t = t + 0.1f)
+            for (float t = i; t < i + 1f; t = t + 0.1f)
             {
                 GetTransfrom(t, ref posA, ref rotA);
                 if (t > 0)

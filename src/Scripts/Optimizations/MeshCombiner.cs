@@ -9,7 +9,7 @@ public class MeshCombiner
         if (objs.Length <= 1)
             return;
 
-        bool isMeshCollider = (bool)objs[0].GetComponent<MeshCollider>();
+        bool isMeshCollider = objs[0].GetComponent<MeshCollider>() != null;
         int subMeshCount = objs[0].GetComponent<MeshFilter>().sharedMesh.subMeshCount;
         int totalVertCount = 0;
 

@@ -29,7 +29,7 @@ public class UI_Bird : MonoBehaviour
             {
                 SetActive(true);
 
-                alpha = 1 - Mathf.Clamp01((((Vector3)Camera.main.transform.position - Bird.script.transform.position).magnitude - 100f) / 30f);
+                alpha = 1 - Mathf.Clamp01(((Camera.main.transform.position - Bird.script.transform.position).magnitude - 100f) / 30f);
 
                 indicationImg.rectTransform.position = screenPos + Vector3.up * indicationImg.rectTransform.sizeDelta.y;
                 indicationImg.color = new Color(color.r, color.g, color.b, alpha);

@@ -29,11 +29,11 @@ public class MemorialElmtButton : MonoBehaviour
     {
         if (BonusManager.script != null)
         {
-            SetLocked((BonusManager.script.GetGameFinished()) || ((int)zone <= (int)BonusManager.script.GetFarestZone()));
+            SetUnlocked((BonusManager.script.GetGameFinished()) || (zone <= BonusManager.script.GetFarestZone()));
         }
         else
         {
-            SetLocked(false);
+            SetUnlocked(false);
         }
 
         if (BonusManager.script != null)
@@ -104,7 +104,7 @@ public class MemorialElmtButton : MonoBehaviour
         SaveSystem.Load(saveId);
     }
 
-    void SetLocked(bool unlocked)
+    void SetUnlocked(bool unlocked)
     {
         unlockedParent.SetActive(unlocked);
         lockedParent.SetActive(!unlocked);

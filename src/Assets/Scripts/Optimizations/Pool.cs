@@ -30,8 +30,7 @@ public class Pool : MonoBehaviour
         {
             if (poolList[i] != null && poolList[i].name == name)
             {
-                GameObject obj = poolList[i].Generate(transform, position, rotation, scene);
-                return obj;
+                return poolList[i].Generate(transform, position, rotation, scene);
             }
         }
         return null;

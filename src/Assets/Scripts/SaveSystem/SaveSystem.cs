@@ -109,7 +109,7 @@ public class SaveSystem
                     bf.Binder = new SaveBinder();
                     fileRef = File.Open(filePaths[i], FileMode.Open);
                     all_saves.Add((SaveSlot)bf.Deserialize(fileRef));
-                    all_saves[all_saves.Count - 1].SetFileName(Path.GetFileName((fileRef.Name).ToString()));
+                    all_saves[all_saves.Count - 1].SetFileName(Path.GetFileName(fileRef.Name));
                     // If there is no save or a wrong version control, delete the last save file
                     if ((all_saves[all_saves.Count - 1] == null) || (all_saves[all_saves.Count - 1].versionControl != CURRENT_VERSION_CONTROL))
                     {

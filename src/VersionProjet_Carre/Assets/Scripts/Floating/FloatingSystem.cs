@@ -61,12 +61,12 @@ public class FloatingSystem : MonoBehaviour
     {
         StartCoroutine(Init());
 
-        GameEventManager.OnRespawning += new GameEventManager.Respawning(Respawning);
+        GameEventManager.OnRespawning += Respawning;
     }
 
     private void OnDisable()
     {
-        GameEventManager.OnRespawning -= new GameEventManager.Respawning(Respawning);
+        GameEventManager.OnRespawning -= Respawning;
     }
 
     private void Respawning(Vector3 playerNewPos)
@@ -164,7 +164,7 @@ public class FloatingSystem : MonoBehaviour
             if (!inOptimizationPrev && enableTimer > 2f && underwaterMem && !underwaterMemPrev && Mathf.Abs(dirRail.y) < 0.3f)
             {
                 GameObject splash = Pool.script.Generate(PoolElmt.Name.SPLASH, transform.position + Vector3.down * 1.5f, Quaternion.identity, gameObject.scene);
-                splash.GetComponent<SplashHandler>().SetPower(Mathf.Clamp01(Mathf.Abs(GetComponent<Rigidbody>().velocity.y) / IN_AIR_THRESHOLD));
+                splash.GetComponent<SplashHandler>().SetPower(Mathf.Clamp01(Mathf.Abs(GetComponent<Rigidbody>().velocity.y) / 10f));
             }
 
             underwaterMemPrev = underwaterMem;
@@ -174,16 +174,16 @@ public class FloatingSystem : MonoBehaviour
         inOptimizationPrev = inOptimization;
     }
 
-    public void SetWater(Rail riverRail, int landIndex = -1)
+    public void SetWater(Rail riverRail, int laneIndex = -1)
     {
         this.riverRail = riverRail;
         if (riverRail.nbOfLanes <= 1)
         {
             riverLaneIndex = 1;
         }
-        else if (landIndex >= 0)
+        else if (laneIndex >= 0)
         {
-            riverLaneIndex = landIndex;
+            riverLaneIndex = laneIndex;
         }
         else
         {
@@ -300,11 +300,11 @@ public class FloatingSystem : MonoBehaviour
         if (!inOptimization)
         {
             Vector3 dirSpeed = collision.impulse / Time.fixedDeltaTime;
-            float sqrSpeed = dirSpeed.magnitude;
+            float speed = dirSpeed.magnitude;
 
-            if (sqrSpeed > 5000)
+            if (speed > 5000)
             {
-                GameEventManager.CallPlayAudioVolume("crateImpact", transform.position, Mathf.Clamp01((sqrSpeed - 5000) / 5000));
+                GameEventManager.CallPlayAudioVolume("crateImpact", transform.position, Mathf.Clamp01((speed - 5000) / 5000));
             }
         }
     }
