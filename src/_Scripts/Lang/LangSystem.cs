@@ -9,8 +9,6 @@ public class LangSystem : MonoBehaviour
     public List<LangData> langDatas = new List<LangData>();
     public TextAsset csvLangFile;
 
-    private string translatedText;
-
     public int currentLang = 0;
 
     private char lineSeperater = '\n';
@@ -80,9 +78,8 @@ public class LangSystem : MonoBehaviour
 
     public string Get(string dataRef, string var0)
     {
-        translatedText = langDatas[currentLang].Get(dataRef);
-        translatedText = translatedText?.Replace("$var0", var0);
-        return translatedText;
+        string translatedText = langDatas[currentLang].Get(dataRef);
+        return translatedText?.Replace("$var0", var0);
     }
 
     public LangRefData[] GetAll(string dataRef)
